@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
-using BraroNia.Services.Accounts.Config;
 using BraroNia.Services.Accounts.I2.Loc;
 using BraroNia.Services.Accounts.Localize;
 using BraroNia.Services.Accounts.Sdk;

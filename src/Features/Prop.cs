@@ -7,9 +7,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using BraroNia.Services.Accounts.Sdk;
 using BraroNia.Services.Accounts.Features;
-using TMPro;
 using Timing = BraroNia.Services.Accounts.MEC.Timing;
-using UnityEngine.Networking;
 
 namespace Features
 {

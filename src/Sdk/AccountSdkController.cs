@@ -3,13 +3,10 @@ using CoreKit.Config;
 using System;
 using System.Threading.Tasks;
 using BraroNia.Services.Core;
-using BraroNia.Services.Core.Api;
 using BraroNia.Services.Accounts.Utils;
 using BraroNia.Services.Accounts.Localize;
-using BraroNia.Services.Accounts.CloudSave;
 using UnityEngine;
-using TMPro;
-using CoreKit.Utils;
+using LoginType = BraroNia.Services.UserAuthService.LoginType;
 
 namespace BraroNia.Services.Accounts.Sdk
 {
@@ -44,7 +41,7 @@ namespace BraroNia.Services.Accounts.Sdk
                 var type = AccountStateManager.Instance.MatchAccountTypeByAccount(account);
                 // The throttled attempt is still reported as a login failure with reason
                 // "FrequentClick", so listeners see every rejected attempt.
-                AccountStateManager.Instance.Events.OnLoginResultAction.Invoke(Result<AccountSuccessResult, Failure<AccountFailResult>>.Err(new Failure<AccountFailResult>()
+                AccountStateManager.Instance.Events.OnLoginResultAction(Result<AccountSuccessResult, Failure<AccountFailResult>>.Err(new Failure<AccountFailResult>()
                 {
                     Error = new AccountFailResult(type, "FrequentClick")
                 }));
@@ -178,7 +175,7 @@ namespace BraroNia.Services.Accounts.Sdk
                 // good password gives "InvalidAccount".
                 var errorStr = !isEmail && !legalPassword ? "InvalidAccount&Password" : !isEmail ? "InvalidAccount" : "InvalidPassword";
 
-                AccountStateManager.Instance.Events.OnLoginResultAction.Invoke(Result<AccountSuccessResult, Failure<AccountFailResult>>.Err(new Failure<AccountFailResult>()
+                AccountStateManager.Instance.Events.OnLoginResultAction(Result<AccountSuccessResult, Failure<AccountFailResult>>.Err(new Failure<AccountFailResult>()
                 {
                     Error = new AccountFailResult(accountType, errorStr)
                 }));
@@ -229,7 +226,7 @@ namespace BraroNia.Services.Accounts.Sdk
 
 
                 UniversalSdkType accountType = AccountStateManager.Instance.MatchAccountTypeByAccount(account);
-                AccountStateManager.Instance.Events.OnSignUpResultAction.Invoke(Result<AccountSuccessResult, Failure<AccountFailResult>>.Err(new Failure<AccountFailResult>()
+                AccountStateManager.Instance.Events.OnSignUpResultAction(Result<AccountSuccessResult, Failure<AccountFailResult>>.Err(new Failure<AccountFailResult>()
                 {
                     Error = new AccountFailResult(accountType, "PasswordDifferent")
                 }));
@@ -245,7 +242,7 @@ namespace BraroNia.Services.Accounts.Sdk
                 CommonUiUtil.ShowLoadingWindow(ShowLoadingTransformParent, waitTime);
 
                 UniversalSdkType accountType = AccountStateManager.Instance.MatchAccountTypeByAccount(account);
-                AccountStateManager.Instance.Events.OnSignUpResultAction.Invoke(Result<AccountSuccessResult, Failure<AccountFailResult>>.Err(new Failure<AccountFailResult>()
+                AccountStateManager.Instance.Events.OnSignUpResultAction(Result<AccountSuccessResult, Failure<AccountFailResult>>.Err(new Failure<AccountFailResult>()
                 {
                     Error = new AccountFailResult(accountType, "FrequentClick")
                 }));
@@ -285,6 +282,17 @@ namespace BraroNia.Services.Accounts.Sdk
         }
 
         /// <summary>
+        /// 渠道账号注册: no service registers a channel UID, so the input is refused as an invalid
+        /// account, as the other registrations refuse it.
+        /// </summary>
+        public static Task<(bool, string)> ChannelUidRegiste()
+        {
+            var returnMsg = Singleton<Localization>.Instance.GetNetLocalization("cloudsave/account_invalid", "账号格式不正确");
+            CommonUiUtil.ShowMsg(ShowLoadingTransformParent, returnMsg, 4);
+            return Task.FromResult((false, returnMsg));
+        }
+
+        /// <summary>
         /// 邮箱注册
         /// </summary>
         public static async Task<(bool, string)> EmailRegiste(string email,string verificationCode, string password, string confirmPassword)
@@ -308,7 +316,7 @@ namespace BraroNia.Services.Accounts.Sdk
                 //非法输入的时候叫上报曝光事件
                 var errorStr = !isEmail && !legalPassword ? "InvalidAccount&Password" : !isEmail ? "InvalidAccount" : "InvalidPassword";
 
-                AccountStateManager.Instance.Events.OnSignUpResultAction.Invoke(Result<AccountSuccessResult, Failure<AccountFailResult>>.Err(new Failure<AccountFailResult>()
+                AccountStateManager.Instance.Events.OnSignUpResultAction(Result<AccountSuccessResult, Failure<AccountFailResult>>.Err(new Failure<AccountFailResult>()
                 {
                     Error = new AccountFailResult(UniversalSdkType.Email, errorStr)
                 }));
@@ -362,7 +370,7 @@ namespace BraroNia.Services.Accounts.Sdk
                 //非法输入的时候叫上报曝光事件
                 var errorStr = !isEmail && !legalPassword ? "InvalidAccount&Password" : !isEmail ? "InvalidAccount" : "InvalidPassword";
 
-                AccountStateManager.Instance.Events.OnSignUpResultAction.Invoke(Result<AccountSuccessResult, Failure<AccountFailResult>>.Err(new Failure<AccountFailResult>()
+                AccountStateManager.Instance.Events.OnSignUpResultAction(Result<AccountSuccessResult, Failure<AccountFailResult>>.Err(new Failure<AccountFailResult>()
                 {
                     Error = new AccountFailResult(UniversalSdkType.Phone, errorStr)
                 }));

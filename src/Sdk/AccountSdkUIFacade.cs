@@ -199,7 +199,7 @@ namespace BraroNia.Services.Accounts.Sdk
             var showLoginView = GetLoginView();
             // The two login views are a pair: whichever GetLoginView does not return is the one to
             // hide.
-            var hideLoginView = showLoginView == _accountLoginView ? _emailLoginRegisteView : _accountLoginView;
+            BaseUIView hideLoginView = showLoginView == _accountLoginView ? _emailLoginRegisteView : _accountLoginView;
             if (AccountStateManager.Instance.HasLoggedIn)
             {
                 showLoginView.HideView();

@@ -1,5 +1,4 @@
 using System;
-using BraroNia.Services.Accounts.Logger;
 using BraroNia.Services.Accounts.Utils;
 using BraroNia.Services.UserAuthService;
 using Newtonsoft.Json;
@@ -8,24 +7,6 @@ using Player = BraroNia.Services.UserAuthService.Player;
 
 namespace BraroNia.Services.Accounts.Sdk
 {
-    /// <summary>
-    /// Probe the current account login state
-    /// </summary>
-    public enum LoginStatus
-    {
-        UNKNOWN = -1,
-
-        /// <summary>
-        /// Sdk is not login
-        /// </summary>
-        Uninitialized = 0,
-
-        /// <summary>
-        /// Sdk is login
-        /// </summary>
-        Initialized = 1,
-    }
-
     /// <summary>
     /// Preserve keeps these members from being stripped, since they are only reached through
     /// reflection such as JSON serialisation.

@@ -36,12 +36,12 @@ namespace BraroNia.Services.Accounts.Sdk
             var grantType = Config.Distro.GrantTypes.GetPasswordAuth();
             if (grantType != null)
             {
-                // Only an Email-only login opens the account panel; Phone and Mixed both open the
-                // mobile panel.
+                // Only an Email-only login opens the e-mail panel; Phone and Mixed both open the
+                // account panel.
                 State.View.LoginPlaneType = grantType.AllowLogin switch
                 {
-                    PasswordAuthAccountType.Email => LoginPlaneType.Account,
-                    _ => LoginPlaneType.Mobile
+                    PasswordAuthAccountType.Email => LoginPlaneType.EmailOnly,
+                    _ => LoginPlaneType.PhoneOrEmail
                 };
 
                 // Only a Phone-only register opens the phone panel; every other account type falls

@@ -8,7 +8,6 @@ using CoreKit.Config;
 using Newtonsoft.Json;
 using BraroNia.Services.Accounts.Sdk;
 using BraroNia.Services.Core;
-using BraroNia.Services.Core.RPC.Http;
 using BraroNia.Services.UserAuthService;
 
 
@@ -76,6 +75,8 @@ namespace BraroNia.Services.Accounts.Sdk
                 // never overwrites the last login account.
                 AccountStateManager.Instance.State.View.LastLoginAccount = account;
                 AccountStateManager.Instance.Login(accountType, reply);
+                AccountStateManager.Instance.Cache.LastLoginSuccessAccount = account;
+                AccountStateManager.Instance.Cache.LastLoginSuccessPassword = password;
                 result = (true,
                     Singleton<Localization>.Instance.GetNetLocalization("cloudsave/login_success", "登录成功"));
             }
@@ -146,7 +147,7 @@ namespace BraroNia.Services.Accounts.Sdk
             {
                 if (!result.Item1)
                 {
-                    AccountStateManager.Instance.Events.OnLoginResultAction.Invoke(Result<AccountSuccessResult, Failure<AccountFailResult>>.Err(new Failure<AccountFailResult>()
+                    AccountStateManager.Instance.Events.OnLoginResultAction(Result<AccountSuccessResult, Failure<AccountFailResult>>.Err(new Failure<AccountFailResult>()
                     {
                         Error = new AccountFailResult(accountType, false, errCode, errMsg, 0, string.Empty),
                         Exception = exception
@@ -170,7 +171,7 @@ namespace BraroNia.Services.Accounts.Sdk
                     {
                         CloudSaveUiUtil.OnOpenBindPhoneViewAction(() =>
                         {
-                            AccountStateManager.Instance.Events.OnLoginResultAction.Invoke(
+                            AccountStateManager.Instance.Events.OnLoginResultAction(
                                 Result<AccountSuccessResult, Failure<AccountFailResult>>.Ok(
                                     new AccountSuccessResult(accountType, false)));
                         });
@@ -179,7 +180,7 @@ namespace BraroNia.Services.Accounts.Sdk
                     // whichever button is pressed.
                     Action confirmLogout = () =>
                     {
-                        AccountStateManager.Instance.Events.OnLoginResultAction.Invoke(
+                        AccountStateManager.Instance.Events.OnLoginResultAction(
                             Result<AccountSuccessResult, Failure<AccountFailResult>>.Ok(
                                 new AccountSuccessResult(accountType, false)));
                     };
@@ -191,7 +192,7 @@ namespace BraroNia.Services.Accounts.Sdk
                 }
                 else
                 {
-                    AccountStateManager.Instance.Events.OnLoginResultAction.Invoke(Result<AccountSuccessResult, Failure<AccountFailResult>>.Ok(
+                    AccountStateManager.Instance.Events.OnLoginResultAction(Result<AccountSuccessResult, Failure<AccountFailResult>>.Ok(
                         new AccountSuccessResult(accountType, false)));
                 }
 
@@ -239,7 +240,7 @@ namespace BraroNia.Services.Accounts.Sdk
                 {
                     // The sign-up Ok event fires before the dialog is built. Listeners therefore
                     // run before the user sees the confirmation.
-                    AccountStateManager.Instance.Events.OnSignUpResultAction.Invoke(Result<AccountSuccessResult, Failure<AccountFailResult>>.Ok(
+                    AccountStateManager.Instance.Events.OnSignUpResultAction(Result<AccountSuccessResult, Failure<AccountFailResult>>.Ok(
                         new AccountSuccessResult(UniversalSdkType.Email))
                     );
                     AccountStateManager.Instance.State.Status = LoginStatus.UnLogin;
@@ -286,7 +287,7 @@ namespace BraroNia.Services.Accounts.Sdk
 
                     // The failure event carries the server code and message, so listeners can tell
                     // the cases apart even though the tip is localized.
-                    AccountStateManager.Instance.Events.OnSignUpResultAction.Invoke(Result<AccountSuccessResult, Failure<AccountFailResult>>.Err(
+                    AccountStateManager.Instance.Events.OnSignUpResultAction(Result<AccountSuccessResult, Failure<AccountFailResult>>.Err(
                         new Failure<AccountFailResult>()
                         {
                             Error = new AccountFailResult(UniversalSdkType.Email, false, ex.Result.Error, ex.Result.Msg),
@@ -305,7 +306,7 @@ namespace BraroNia.Services.Accounts.Sdk
 
                     // Non-API failures report code 0 and an empty message, with the exception
                     // attached.
-                    AccountStateManager.Instance.Events.OnSignUpResultAction.Invoke(Result<AccountSuccessResult, Failure<AccountFailResult>>.Err(
+                    AccountStateManager.Instance.Events.OnSignUpResultAction(Result<AccountSuccessResult, Failure<AccountFailResult>>.Err(
                         new Failure<AccountFailResult>()
                         {
                             Error = new AccountFailResult(UniversalSdkType.Email, false, 0, string.Empty),
@@ -338,7 +339,7 @@ namespace BraroNia.Services.Accounts.Sdk
                 {
                     Singleton<LogHelper>.Instance.Log($"Regeiste result true");
                     
-                    AccountStateManager.Instance.Events.OnSignUpResultAction.Invoke(Result<AccountSuccessResult, Failure<AccountFailResult>>.Ok(
+                    AccountStateManager.Instance.Events.OnSignUpResultAction(Result<AccountSuccessResult, Failure<AccountFailResult>>.Ok(
                         new AccountSuccessResult(UniversalSdkType.Phone, true))
                     );
                     
@@ -376,7 +377,7 @@ namespace BraroNia.Services.Accounts.Sdk
                             break;
                     }
 
-                    AccountStateManager.Instance.Events.OnSignUpResultAction.Invoke(Result<AccountSuccessResult, Failure<AccountFailResult>>.Err(
+                    AccountStateManager.Instance.Events.OnSignUpResultAction(Result<AccountSuccessResult, Failure<AccountFailResult>>.Err(
                         new Failure<AccountFailResult>()
                         {
                             Error = new AccountFailResult(UniversalSdkType.Phone, false, ex.Result.Error,
@@ -393,7 +394,7 @@ namespace BraroNia.Services.Accounts.Sdk
                               Singleton<Localization>.Instance.GetErrorCodeLocalization(
                                   LegacyErrCode.Unknow_error, "");
 
-                    AccountStateManager.Instance.Events.OnSignUpResultAction.Invoke(Result<AccountSuccessResult, Failure<AccountFailResult>>.Err(
+                    AccountStateManager.Instance.Events.OnSignUpResultAction(Result<AccountSuccessResult, Failure<AccountFailResult>>.Err(
                         new Failure<AccountFailResult>()
                         {
                             Error = new AccountFailResult(UniversalSdkType.Phone),

@@ -133,7 +133,7 @@ namespace BraroNia.Services.Accounts.Utils
 
         public static event Action<Text, string> AddLocalizeAction;
 
-        public static void AddLocalize(Text text, string term)
+        public static void AddLocalize(this Text text, string term)
         {
             AddLocalizeAction?.Invoke(text, term);
         }

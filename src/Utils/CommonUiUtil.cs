@@ -63,7 +63,7 @@ namespace BraroNia.Services.Accounts.Utils
         /// <param name="onConfirm"></param>
         /// <param name="onCancel"></param>
         public static event Action<object, string, string, Action, Action,DialogOption> ShowDialogAction;
-        public static void ShowDialogWindow<T>(T t, string title, string content, Action onConfirm, Action onCancel, DialogOption hideConfirmOrCancel = DialogOption.Both)
+        public static void ShowDialogWindow<T>(T t, string title, string content, Action onConfirm, Action onCancel = null, DialogOption hideConfirmOrCancel = DialogOption.Both)
         {
             try
             {

@@ -127,7 +127,7 @@ namespace BraroNia.Services.Accounts.Utils
                 return (false, 0);
             }
         }
-        public static (bool, DateTime) GetUnFreezeTime(string tag)
+        public static (bool isFrequent, DateTime unFreezeTime) GetUnFreezeTime(string tag)
         {
             if (UnFreezeTimeDic.TryGetValue(tag,out DateTime dateTime))
             {

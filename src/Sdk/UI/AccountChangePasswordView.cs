@@ -6,6 +6,7 @@ using CoreKit.Config;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.UI;
+using LoginType = BraroNia.Services.UserAuthService.LoginType;
 
 namespace BraroNia.Services.Accounts.Sdk.UI
 {

@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using BraroNia.Services.Accounts.Localize;
-using BraroNia.Services.Accounts.Model.CloudSave;
 using BraroNia.Services.Accounts.Utils;
 using BraroNia.Services.Accounts.Utils.UI;
 using CoreKit.Config;

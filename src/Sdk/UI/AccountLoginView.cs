@@ -190,7 +190,7 @@ namespace BraroNia.Services.Accounts.Sdk.UI {
             }
             // The view closes only on success. On failure it stays open with the entered text.
             var result = await AccountSdkController.EmailOrPhoneLogin(AccountInputField.text, PasswordInputField.text);
-            if (result.Success) {
+            if (result.Item1) {
                 HideView();
             }
             Debug.Log($"Login result is {result}");

@@ -95,7 +95,7 @@ namespace BraroNia.Services.Accounts.Sdk.UI {
             }
             // The view closes only when the change succeeds.
             var result = await AccountSdkController.EmailChangeAccount(NewEmailInputField.text, ConfirmNewEmailInputField.text);
-            if (result.Success) {
+            if (result.Item1) {
                 HideView();
             }
             Debug.Log($"ClickChangeEmailBtn {result}");

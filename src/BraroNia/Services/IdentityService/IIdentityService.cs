@@ -1,6 +1,4 @@
 using System.Collections.Generic;
-using CoreKit.Core;
-using CoreKit.Core.Exceptions;
 
 namespace BraroNia.Services.IdentityService
 {
