@@ -1,7 +1,11 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
+using System.Threading;
 using BraroNia.Services.Accounts;
+using BraroNia.Services.Accounts.Sdk;
 using BraroNia.Services.Accounts.Utils;
+using BraroNia.Services.Accounts.Utils.UI;
 using BraroNia.Services.Core;
 using BraroNia.Stubs.Server;
 using CoreKit.Config;
@@ -19,6 +23,11 @@ namespace Accounts.Tests
     public static class TestHost
     {
         public static readonly ServicesServer Server;
+
+        /// <summary>Every message the SDK has shown with CommonUiUtil.ShowMsg, oldest first.</summary>
+        public static readonly List<string> Messages = new List<string>();
+
+        private static AccountSdk defaultSdk;
         public static readonly string DataPath = Path.Combine(Path.GetTempPath(), "accounts-tests-" + Guid.NewGuid().ToString("N"));
 
         static TestHost()
@@ -28,6 +37,10 @@ namespace Accounts.Tests
             Server.Outbox.Print = false;
             Server.Start();
             Environment.SetEnvironmentVariable("BRARONIA_SERVICE_URL", Server.BaseUrl + "/");
+            CommonUiUtil.ShowMsgAction += (parent, msg, seconds) =>
+            {
+                lock (Messages) Messages.Add(msg);
+            };
         }
 
         public static GameConfig PasswordConfig(PasswordAuthAccountType login = PasswordAuthAccountType.Mixed,
@@ -47,15 +60,73 @@ namespace Accounts.Tests
             return config;
         }
 
+        /// <summary>
+        /// Starts the SDK as a game does. Each Bootstrap adds the SDK's static handlers once more,
+        /// so the default config's SDK is started once and reused, signed out.
+        /// </summary>
         public static AccountSdk Bootstrap(GameConfig config = null)
         {
-            var sdk = AccountSdk.Bootstrap(new AccountSdkConfig
+            var sdk = config == null ? defaultSdk : null;
+            if (sdk == null)
             {
-                Core = new BraroNiaServiceCore(),
-                Config = config ?? PasswordConfig(),
-            });
+                sdk = AccountSdk.Bootstrap(new AccountSdkConfig
+                {
+                    Core = new BraroNiaServiceCore(),
+                    Config = config ?? PasswordConfig(),
+                });
+                if (config == null)
+                {
+                    defaultSdk = sdk;
+                }
+            }
+
+            AccountStateManager.Instance = sdk.StateManager;
+            sdk.StateManager.ExternalLogout();
             ResetThrottle();
+            lock (Messages) Messages.Clear();
             return sdk;
+        }
+
+        /// <summary>An account made on the services stand-in, as a registration would leave it.</summary>
+        public static string NewAccount(string password = "Passw0rd1", bool phone = false)
+        {
+            var account = phone ? NewPhone() : NewEmail();
+            Server.CreateAccount(account, password);
+            return account;
+        }
+
+        public static bool WaitUntil(Func<bool> condition, int timeoutMs = 5000)
+        {
+            var end = DateTime.Now.AddMilliseconds(timeoutMs);
+            while (!condition())
+            {
+                if (DateTime.Now > end) return false;
+                Thread.Sleep(20);
+            }
+            return true;
+        }
+
+        public static bool HasMessage(string text)
+        {
+            lock (Messages) return Messages.Exists(m => m.Contains(text));
+        }
+
+        /// <summary>The newest open dialog under the SDK's canvas, or null.</summary>
+        public static UIWindowDialog LatestDialog()
+        {
+            lock (UnityEngine.Object.SceneLock)
+            {
+                var canvas = AccountSdkUIFacade.GetCloudSaveCanvas();
+                for (var i = canvas.childCount - 1; i >= 0; i--)
+                {
+                    var child = canvas.GetChild(i);
+                    if (child.name == "window_dialog(Clone)")
+                    {
+                        return child.GetComponent<UIWindowDialog>();
+                    }
+                }
+                return null;
+            }
         }
 
         /// <summary>Forgets earlier tries, so each test starts with its own throttle window.</summary>
