@@ -16,7 +16,7 @@ namespace BraroNia.Services.Accounts.Utils
             {"sina", "https://mail.sina.com.cn/"},
             {"sohu", "https://mail.sohu.com/"},
             {"hotmail", "https://outlook.live.com/"},
-            {"Outlook", "https://outlook.live.com/"},
+            {"outlook", "https://outlook.live.com/"},
         };
         public static string GetEmailMainUrl(string confirmEmail)
         {
