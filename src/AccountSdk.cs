@@ -61,9 +61,9 @@ namespace BraroNia.Services.Accounts
                         // who is signed in.
                         if (!r.IsOk())
                         {
-                            StateManager.ExternalLogout();
                             adaptor.AgentHub.GetAccountAgent(AccountStateManager.Instance.State.Session.LoginBy)
                                 .callLogout(string.Empty);
+                            StateManager.ExternalLogout();
                             ShowMsg("切换账号失败");
                         }
 

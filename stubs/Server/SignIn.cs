@@ -1,5 +1,5 @@
 // Stands in for the sign-in service: accounts with passwords (e-mail or phone), SMS codes, mailed
-// links, platform identities (Google Play, Apple), tokens and profiles. Routes /UserAuth/* and
+// links, platform identities (Google Play, Apple, VKontakte), tokens and profiles. Routes /UserAuth/* and
 // /UserProfile/*, and GET /Mail/Follow for the mailed links.
 using System;
 using System.Collections.Generic;
@@ -16,6 +16,7 @@ namespace BraroNia.Stubs.Server
     {
         GooglePlay,
         Apple,
+        VKontakte,
     }
 
     /// <summary>
@@ -29,6 +30,7 @@ namespace BraroNia.Stubs.Server
         public string Phone { get; internal set; }
         public string GooglePlayId { get; internal set; }
         public string AppleId { get; internal set; }
+        public string VKontakteId { get; internal set; }
         public bool Banned { get; internal set; }
         internal byte[] Salt;
         internal byte[] Hash;
@@ -129,10 +131,11 @@ namespace BraroNia.Stubs.Server
         private LoginReply Login(LoginArgs args)
         {
             var type = args.LoginType;
-            if (type == UniversalSdkType.Google || type == UniversalSdkType.SdkTypeGpgsV2)
+            if (type == UniversalSdkType.Google || type == UniversalSdkType.SdkTypeGpgsV2 || type == UniversalSdkType.VKontakte)
             {
+                // the agents send VKontakte's user in Google Play's credential shape
                 var gp = Credential<GooglePlayLoginArgs>(args.Credential);
-                return PlatformLogin(Platform.GooglePlay, gp.PlayerId, gp.DisplayName);
+                return PlatformLogin(type == UniversalSdkType.VKontakte ? Platform.VKontakte : Platform.GooglePlay, gp.PlayerId, gp.DisplayName);
             }
 
             if (type == UniversalSdkType.Apple)
@@ -162,7 +165,8 @@ namespace BraroNia.Stubs.Server
             {
                 account = NewAccount();
                 if (platform == Platform.GooglePlay) account.GooglePlayId = id;
-                else account.AppleId = id;
+                else if (platform == Platform.Apple) account.AppleId = id;
+                else account.VKontakteId = id;
                 Index(account);
             }
 
@@ -476,7 +480,8 @@ namespace BraroNia.Stubs.Server
         }
 
         private ServerAccount HolderOf(Platform platform, string id) =>
-            _accountsById.Values.FirstOrDefault(a => (platform == Platform.GooglePlay ? a.GooglePlayId : a.AppleId) == id);
+            _accountsById.Values.FirstOrDefault(a => (platform == Platform.GooglePlay ? a.GooglePlayId
+                : platform == Platform.Apple ? a.AppleId : a.VKontakteId) == id);
 
         /// <summary>The key of an e-mail (lower case) or phone, or null when it is neither.</summary>
         private static string Key(string account)
