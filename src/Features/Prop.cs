@@ -14,7 +14,7 @@ namespace Features
     public class Prop
     {
         private AccountStateManager StateManager;
-        private const string CacheTag = "";
+        private const string CacheTag = "Orders";
 
         public Prop()
         {
