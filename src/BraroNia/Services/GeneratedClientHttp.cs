@@ -9,19 +9,19 @@ namespace BraroNia.Services.Generated
     /// The HTTP plumbing shared by the generated service clients (UserAuthClient,
     /// UserProfileClient, PayClient): each call POSTs its args as JSON to
     /// {baseUrl}/{Service}/{Method} and reads the reply type back from the body. A refusal is
-    /// HTTP 400 with an ErrorResponse body; the calling client turns it into its own
-    /// ApiException&lt;ErrorResponse&gt; through makeError.
+    /// HTTP 400 with an ErrorResponse body, which the calling client turns into its own
+    /// ApiException&lt;ErrorResponse&gt; through refused; anything else is a plain ApiException.
     /// </summary>
     internal static class GeneratedClientHttp
     {
-        internal delegate Exception ErrorFactory(string message, int statusCode, string response, Exception inner);
 
         internal static string Join(string baseUrl, string service, string method)
         {
             return (baseUrl ?? string.Empty).TrimEnd('/') + "/" + service + "/" + method;
         }
 
-        internal static async Task<TReply> PostAsync<TReply>(HttpClient http, string url, object args, ErrorFactory makeError)
+        internal static async Task<TReply> PostAsync<TReply, TError>(HttpClient http, string url, object args,
+            Func<string, int, string, TError, Exception> refused) where TError : class
         {
             var json = Newtonsoft.Json.JsonConvert.SerializeObject(args ?? new object());
             using (var content = new StringContent(json, Encoding.UTF8, "application/json"))
@@ -39,11 +39,28 @@ namespace BraroNia.Services.Generated
                     }
                     catch (Newtonsoft.Json.JsonException e)
                     {
-                        throw makeError("Could not deserialize the response body.", status, body, e);
+                        throw new UserAuthService.ApiException("Could not deserialize the response body.", status, body, e);
                     }
                 }
 
-                throw makeError("The HTTP status code of the response was not expected (" + status + ").", status, body, null);
+                if (status == 400)
+                {
+                    TError error = null;
+                    try
+                    {
+                        error = Newtonsoft.Json.JsonConvert.DeserializeObject<TError>(body);
+                    }
+                    catch (Newtonsoft.Json.JsonException)
+                    {
+                    }
+
+                    if (error != null)
+                    {
+                        throw refused("Refused.", status, body, error);
+                    }
+                }
+
+                throw new UserAuthService.ApiException("The HTTP status code of the response was not expected (" + status + ").", status, body, null);
             }
         }
     }

@@ -1,41 +1,14 @@
 namespace BraroNia.Payment.V1
 {
     /// <summary>
-    /// A call to the payment service that did not succeed: StatusCode and Response carry the
-    /// HTTP status and raw body.
+    /// A refusal of the payment service whose body was read as TResult (HTTP 400 with an
+    /// ErrorResponse); the sign-in service's exception under this namespace.
     /// </summary>
-    [global::System.CodeDom.Compiler.GeneratedCode("NSwag", "13.16.1.0 (NJsonSchema v10.7.2.0 (Newtonsoft.Json v13.0.0.0))")]
-    public partial class ApiException : System.Exception
+    public class ApiException<TResult> : BraroNia.Services.UserAuthService.ApiException<TResult>
     {
-        public int StatusCode { get; private set; }
-
-        public string Response { get; private set; }
-
-        public ApiException(string message, int statusCode, string response, System.Exception innerException)
-            : base(message + "\n\nStatus: " + statusCode + "\nResponse: \n" + (response == null ? "(null)" : response.Substring(0, response.Length >= 512 ? 512 : response.Length)), innerException)
-        {
-            StatusCode = statusCode;
-            Response = response;
-        }
-
-        public override string ToString()
-        {
-            return string.Format("HTTP Response: \n\n{0}\n\n{1}", Response, base.ToString());
-        }
-    }
-
-    /// <summary>
-    /// A refusal whose body was read as TResult (HTTP 400 with an ErrorResponse).
-    /// </summary>
-    [global::System.CodeDom.Compiler.GeneratedCode("NSwag", "13.16.1.0 (NJsonSchema v10.7.2.0 (Newtonsoft.Json v13.0.0.0))")]
-    public partial class ApiException<TResult> : ApiException
-    {
-        public TResult Result { get; private set; }
-
         public ApiException(string message, int statusCode, string response, TResult result, System.Exception innerException)
-            : base(message, statusCode, response, innerException)
+            : base(message, statusCode, response, result, innerException)
         {
-            Result = result;
         }
     }
 
@@ -45,34 +18,5 @@ namespace BraroNia.Payment.V1
     [global::UnityEngine.Scripting.Preserve]
     public class ErrorResponse : BraroNia.Services.IdentityService.ErrorResponse
     {
-    }
-
-    internal static class ApiErrors
-    {
-        /// <summary>
-        /// HTTP 400 with a readable ErrorResponse becomes ApiException&lt;ErrorResponse&gt;;
-        /// anything else a plain ApiException.
-        /// </summary>
-        internal static System.Exception Make(string message, int statusCode, string response, System.Exception inner)
-        {
-            if (statusCode == 400 && inner == null)
-            {
-                ErrorResponse error = null;
-                try
-                {
-                    error = Newtonsoft.Json.JsonConvert.DeserializeObject<ErrorResponse>(response);
-                }
-                catch (Newtonsoft.Json.JsonException)
-                {
-                }
-
-                if (error != null)
-                {
-                    return new ApiException<ErrorResponse>("Refused: " + error.Error + " " + error.Msg, statusCode, response, error, null);
-                }
-            }
-
-            return new ApiException(message, statusCode, response, inner);
-        }
     }
 }

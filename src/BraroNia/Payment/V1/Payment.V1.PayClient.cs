@@ -19,10 +19,9 @@ namespace BraroNia.Payment.V1
             _httpClient = httpClient;
         }
 
-        public string BaseUrl => _baseUrl;
-
         private Task<T> Call<T>(string method, object args) =>
-            GeneratedClientHttp.PostAsync<T>(_httpClient, GeneratedClientHttp.Join(_baseUrl, "Pay", method), args, ApiErrors.Make);
+            GeneratedClientHttp.PostAsync<T, ErrorResponse>(_httpClient, GeneratedClientHttp.Join(_baseUrl, "Pay", method), args,
+                (message, status, body, error) => new ApiException<ErrorResponse>(message, status, body, error, null));
 
         public Task<ListSKUReply> ListSKUAsync(ListSKURequest request) => Call<ListSKUReply>("ListSKU", request);
 

@@ -46,33 +46,4 @@ namespace BraroNia.Services.UserAuthService
     public class ErrorResponse : BraroNia.Services.IdentityService.ErrorResponse
     {
     }
-
-    internal static class ApiErrors
-    {
-        /// <summary>
-        /// HTTP 400 with a readable ErrorResponse becomes ApiException&lt;ErrorResponse&gt;;
-        /// anything else a plain ApiException.
-        /// </summary>
-        internal static System.Exception Make(string message, int statusCode, string response, System.Exception inner)
-        {
-            if (statusCode == 400 && inner == null)
-            {
-                ErrorResponse error = null;
-                try
-                {
-                    error = Newtonsoft.Json.JsonConvert.DeserializeObject<ErrorResponse>(response);
-                }
-                catch (Newtonsoft.Json.JsonException)
-                {
-                }
-
-                if (error != null)
-                {
-                    return new ApiException<ErrorResponse>("Refused: " + error.Error + " " + error.Msg, statusCode, response, error, null);
-                }
-            }
-
-            return new ApiException(message, statusCode, response, inner);
-        }
-    }
 }

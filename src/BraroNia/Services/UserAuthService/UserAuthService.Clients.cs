@@ -19,10 +19,9 @@ namespace BraroNia.Services.UserAuthService
             _httpClient = httpClient;
         }
 
-        public string BaseUrl => _baseUrl;
-
         private Task<T> Call<T>(string method, object args) =>
-            GeneratedClientHttp.PostAsync<T>(_httpClient, GeneratedClientHttp.Join(_baseUrl, "UserAuth", method), args, ApiErrors.Make);
+            GeneratedClientHttp.PostAsync<T, ErrorResponse>(_httpClient, GeneratedClientHttp.Join(_baseUrl, "UserAuth", method), args,
+                (message, status, body, error) => new ApiException<ErrorResponse>(message, status, body, error, null));
 
         public Task<LoginReply> LoginAsync(LoginArgs args) => Call<LoginReply>("Login", args);
 
@@ -54,10 +53,9 @@ namespace BraroNia.Services.UserAuthService
             _httpClient = httpClient;
         }
 
-        public string BaseUrl => _baseUrl;
-
         private Task<T> Call<T>(string method, object args) =>
-            GeneratedClientHttp.PostAsync<T>(_httpClient, GeneratedClientHttp.Join(_baseUrl, "UserProfile", method), args, ApiErrors.Make);
+            GeneratedClientHttp.PostAsync<T, ErrorResponse>(_httpClient, GeneratedClientHttp.Join(_baseUrl, "UserProfile", method), args,
+                (message, status, body, error) => new ApiException<ErrorResponse>(message, status, body, error, null));
 
         public Task<LoginReply> GetUserProfileAsync(GetUserProfileWhereInput args) => Call<LoginReply>("GetUserProfile", args);
 
