@@ -129,15 +129,15 @@ namespace BraroNia.Services.Accounts.Sdk
         /// </summary>
         public static void ExternalLogout()
         {
-            //清空登录的基本信息
-            AccountStateManager.Instance.ExternalLogout();
-
             //外部sdk的话退出登录
             if (AccountStateManager.Instance.State.Session.LoginBy == UniversalSdkType.Google || AccountStateManager.Instance.State.Session.LoginBy == UniversalSdkType.VKontakte)
             {
                 var accountAgent = new BraroNia.Services.Core.AgentAdaptor().AgentHub.GetAccountAgent(AccountStateManager.Instance.State.Session.LoginBy);
                 accountAgent.callLogout("");
             }
+
+            //清空登录的基本信息
+            AccountStateManager.Instance.ExternalLogout();
 
             var tips = Singleton<Localization>.Instance.GetNetLocalization("cloudsave/logout_success", "退出登录成功");
             CommonUiUtil.ShowMsg(ShowLoadingTransformParent, tips, 4);

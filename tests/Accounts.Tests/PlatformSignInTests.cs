@@ -250,7 +250,7 @@ namespace Accounts.Tests
         }
 
         [Fact]
-        public void ControllerLogoutAfterGoogleOrVKontakteLoginLogsTheAgentOut()
+        public void ControllerLogoutsAfterGoogleOrVKontakteLoginLogTheAgentOut()
         {
             var sdk = TestHost.Bootstrap();
             foreach (var type in new[] { UniversalSdkType.Google, UniversalSdkType.VKontakte })
@@ -261,6 +261,11 @@ namespace Accounts.Tests
                 Assert.True(AccountSdkController.Logout().Item1);
                 Assert.Equal(before + 1, agent.LogoutCount);
                 Assert.Equal(LoginStatus.UnLogin, sdk.StateManager.State.Status);
+
+                PlatformLogin(sdk, type);
+                AccountSdkController.ExternalLogout();
+                Assert.Equal(before + 2, agent.LogoutCount);
+                Assert.Equal(UniversalSdkType.Unknown, sdk.StateManager.State.Session.LoginBy);
             }
         }
 
