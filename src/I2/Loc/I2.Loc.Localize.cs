@@ -4,8 +4,8 @@ using UnityEngine.UI;
 namespace BraroNia.Services.Accounts.I2.Loc
 {
     /// <summary>
-    /// Puts the term's translation on the object's Text, and again on each language change. A
-    /// term with no translation leaves the text as it is.
+    /// Puts the term's translation on the object's Text, again when the object is enabled, and on
+    /// each language change. A term with no translation leaves the text as it is.
     /// </summary>
     public class Localize : MonoBehaviour
     {
@@ -24,6 +24,7 @@ namespace BraroNia.Services.Accounts.I2.Loc
         void OnEnable()
         {
             LocalizationManager.OnLocalizeEvent += OnLocalize;
+            OnLocalize();
         }
 
         void OnDisable()
