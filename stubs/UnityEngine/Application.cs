@@ -33,8 +33,6 @@ namespace UnityEngine
         /// <summary>Names the folder that persistentDataPath answers; read on each access.</summary>
         public const string PersistentDataPathVariable = "UNITY_PERSISTENT_DATA_PATH";
 
-        static volatile bool focused = true;
-
         /// <summary>
         /// The folder named by the environment variable UNITY_PERSISTENT_DATA_PATH, or by default
         /// "UnityPersistentData" in the system temp folder. It is created when missing.
@@ -55,8 +53,6 @@ namespace UnityEngine
 
         public static SystemLanguage systemLanguage => SystemLanguage.English;
 
-        public static bool isFocused => focused;
-
         /// <summary>Writes the address to the console; no browser is opened.</summary>
         public static void OpenURL(string url)
         {
@@ -72,7 +68,6 @@ namespace UnityEngine
         {
             lock (Object.SceneLock)
             {
-                focused = focus;
                 PlayerLoop.SendFocus(focus);
             }
         }
@@ -228,11 +223,6 @@ namespace UnityEngine
         public static void Log(object message)
         {
             Console.WriteLine(message?.ToString() ?? "Null");
-        }
-
-        public static void LogFormat(string format, params object[] args)
-        {
-            Console.WriteLine(string.Format(format, args));
         }
 
         public static void LogWarning(object message)

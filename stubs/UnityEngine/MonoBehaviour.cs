@@ -58,14 +58,6 @@ namespace UnityEngine
             }
         }
 
-        public void StopAllCoroutines()
-        {
-            lock (SceneLock)
-            {
-                PlayerLoop.StopCoroutines(this);
-            }
-        }
-
         /// <summary>Calls the method of that name after time seconds (game time), on the frame loop.</summary>
         public void Invoke(string methodName, float time)
         {
@@ -163,9 +155,6 @@ namespace UnityEngine
 
         /// <summary>Real seconds from the last frame to this one.</summary>
         public static float unscaledDeltaTime => PlayerLoop.unscaledDeltaTime;
-
-        /// <summary>Real seconds since the stand-in started, read live.</summary>
-        public static float realtimeSinceStartup => (float)PlayerLoop.Realtime;
 
         public static int frameCount => PlayerLoop.frameCount;
     }

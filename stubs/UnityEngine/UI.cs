@@ -207,17 +207,12 @@ namespace UnityEngine.UI
         {
         }
 
-        public class SubmitEvent : UnityEvent<string>
-        {
-        }
-
         string textValue = string.Empty;
         ContentType contentTypeValue = ContentType.Standard;
         InputType inputTypeValue = InputType.Standard;
         bool readOnlyValue;
         Text textComponentValue;
         OnChangeEvent onValueChangedValue = new OnChangeEvent();
-        SubmitEvent onEndEditValue = new SubmitEvent();
 
         public string text
         {
@@ -238,13 +233,6 @@ namespace UnityEngine.UI
         {
             get { lock (SceneLock) return onValueChangedValue; }
             set { lock (SceneLock) onValueChangedValue = value; }
-        }
-
-        /// <summary>Not raised by the stand-in; a test may invoke it to end an edit.</summary>
-        public SubmitEvent onEndEdit
-        {
-            get { lock (SceneLock) return onEndEditValue; }
-            set { lock (SceneLock) onEndEditValue = value; }
         }
 
         public ContentType contentType

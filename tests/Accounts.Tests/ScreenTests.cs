@@ -275,7 +275,7 @@ namespace Accounts.Tests
             var label = view.TwoStep1SendSmsBtn.GetComponentInChildren<Text>();
             Assert.True(TestHost.WaitUntil(() => label.text.Contains("秒后重新获取")));
             Assert.False(view.TwoStep1SendSmsBtn.interactable);
-            Assert.Contains("<b><color=#F57884>2.", view.TwoStep1GuideText.text);
+            Assert.True(TestHost.WaitUntil(() => view.TwoStep1GuideText.text.Contains("<b><color=#F57884>2.")));
 
             view.TwoStep1SmsInputField.text = code;
             view.TwoStep1ConfirmSmsBtn.onClick.Invoke();
