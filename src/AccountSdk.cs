@@ -27,8 +27,8 @@ namespace BraroNia.Services.Accounts
 
         /// <summary>
         /// Routes the shared loading, dialog and message hooks to this module's UI under the
-        /// cloud-save canvas. It also signs the player in again whenever the platform reports a
-        /// user switch.
+        /// cloud-save canvas, and the open-address hook to the engine. It also signs the player in
+        /// again whenever the platform reports a user switch.
         /// </summary>
         private AccountSdk(BraroNiaServiceCore core)
         {
@@ -47,6 +47,7 @@ namespace BraroNia.Services.Accounts
                 UiUtil.ShowDialogWindow(x as Transform, title, content, agreeAction, disagreeAction, dialogOptions);
             };
             CommonUiUtil.ShowMsgAction += (x, msg, seconds) => { UITempMsg.ShowTmpMsg(x as Transform, msg, seconds); };
+            CommonUiUtil.OpenUrlAction += Application.OpenURL;
 
             var adaptor = core.AgentAdaptor;
             adaptor.AgentHub.Callback.onSwitchUser += (json, agent) =>

@@ -286,18 +286,19 @@ namespace Accounts.Tests
             var email = TestHost.NewEmail();
             Assert.Equal((true, "已发送邮件到绑定的邮箱，请在邮箱中确认修改操作"), await Ctl.EmailChangeAccount(email, email));
             Assert.Null(TestHost.Server.FindAccount(email));
-            var opened = new List<string>();
-            Action<string> open = opened.Add;
-            CommonUiUtil.OpenUrlAction += open;
+            // Agree hands the mail site to the engine, whose stand-in prints it.
+            var console = Console.Out;
+            var written = new System.IO.StringWriter();
+            Console.SetOut(written);
             try
             {
                 Dialog("已发送邮件到绑定的邮箱").AgreeBtn.onClick.Invoke();
             }
             finally
             {
-                CommonUiUtil.OpenUrlAction -= open;
+                Console.SetOut(console);
             }
-            Assert.Single(opened);
+            Assert.Contains("[Application.OpenURL] https://", written.ToString());
 
             Assert.True(TestHost.Server.FollowLink(TestHost.Server.Outbox.LastLink(email)));
             // The player comes back from the mail reader.
