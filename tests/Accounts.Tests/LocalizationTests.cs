@@ -21,9 +21,6 @@ namespace Accounts.Tests
     /// </summary>
     public class LocalizationSwitchTests
     {
-        private static T View<T>() where T : BaseUIView =>
-            AccountSdkUIFacade.GetAccountSdkUIFacade().GetComponentsInChildren<T>(true)[0];
-
         private static Text Label(Button button) => button.transform.Find("Text").GetComponent<Text>();
 
         [Fact]
@@ -38,7 +35,7 @@ namespace Accounts.Tests
             {
                 AccountStateManager.Instance.Cache.LastLoginSuccessPassword = "";
                 sdk.Login(UniversalSdkType.SdkTypePassword).Subscribe();
-                var login = View<AccountLoginView>();
+                var login = TestHost.View<AccountLoginView>();
                 Assert.Equal("", Label(login.LoginBtn).text);
 
                 sdk.SwitchLanguage(SystemLanguage.French);
@@ -51,7 +48,7 @@ namespace Accounts.Tests
 
                 // A view hidden while the language changed shows the new term when it opens.
                 login.GotoChangePasswordViewBtn.onClick.Invoke();
-                var change = View<AccountChangePasswordView>();
+                var change = TestHost.View<AccountChangePasswordView>();
                 Assert.Equal("Nouveau mot de passe", change.transform.Find("Title/Text").GetComponent<Text>().text);
                 Assert.Equal("Nouveau mot de passe", Label(change.ConfirmChangePasswordBtn).text);
 
@@ -78,7 +75,7 @@ namespace Accounts.Tests
             try
             {
                 sdk.ShowCloudInfo();
-                var view = View<CloudSaveInfoView>();
+                var view = TestHost.View<CloudSaveInfoView>();
                 sdk.SwitchLanguage("French");
                 Assert.Equal("", view.DetailText.text);
 

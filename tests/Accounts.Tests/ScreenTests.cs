@@ -18,9 +18,6 @@ namespace Accounts.Tests
     /// <summary>The account screens, opened through the facade and driven through their own fields and buttons.</summary>
     public class AccountScreenTests
     {
-        private static T View<T>() where T : BaseUIView =>
-            AccountSdkUIFacade.GetAccountSdkUIFacade().GetComponentsInChildren<T>(true)[0];
-
         private static bool Shown(Component c) => c.gameObject.activeSelf;
 
         /// <summary>Opens the password window as a game does, without the last login's saved password.</summary>
@@ -57,13 +54,13 @@ namespace Accounts.Tests
             Assert.Equal((1f, true), (group.alpha, group.interactable));
 
             sdk.ShowAccountData();
-            Assert.True(Shown(View<AccountInformationView>()));
-            Assert.False(Shown(View<CloudSaveInfoView>()));
+            Assert.True(Shown(TestHost.View<AccountInformationView>()));
+            Assert.False(Shown(TestHost.View<CloudSaveInfoView>()));
             sdk.ShowCloudInfo();
-            Assert.False(Shown(View<AccountInformationView>()));
-            Assert.True(Shown(View<CloudSaveInfoView>()));
+            Assert.False(Shown(TestHost.View<AccountInformationView>()));
+            Assert.True(Shown(TestHost.View<CloudSaveInfoView>()));
             sdk.ShowAccountData().ShowCloudSaveInfo();
-            Assert.True(Shown(View<CloudSaveInfoView>()));
+            Assert.True(Shown(TestHost.View<CloudSaveInfoView>()));
 
             sdk.HideUIRightBottom();
             Assert.False(facade.CloudSaveInfoBtn.gameObject.activeSelf || facade.AccountInformationBtn.gameObject.activeSelf);
@@ -90,7 +87,7 @@ namespace Accounts.Tests
             var sdk = TestHost.Bootstrap();
             var account = TestHost.NewAccount();
             var login = OpenLoginWindow(sdk);
-            var view = View<AccountLoginView>();
+            var view = TestHost.View<AccountLoginView>();
             Assert.True(Shown(view));
             view.AccountInputField.text = account;
             view.PasswordInputField.text = "Passw0rd1";
@@ -116,7 +113,7 @@ namespace Accounts.Tests
             var sdk = TestHost.Bootstrap(config);
             var account = TestHost.NewAccount();
             OpenLoginWindow(sdk);
-            var view = View<AccountLoginView>();
+            var view = TestHost.View<AccountLoginView>();
             Assert.True(Shown(view.PrivacyPolicyToggle));
             view.AccountInputField.text = account;
             view.PasswordInputField.text = "Passw0rd1";
@@ -144,10 +141,10 @@ namespace Accounts.Tests
             view.GotoPhoneRegisteViewBtn.onClick.Invoke();
             Assert.True(TestHost.HasMessage("注册功能暂时关闭"));
             Assert.True(Shown(view));
-            Assert.False(Shown(View<PhoneRegisteView>()));
+            Assert.False(Shown(TestHost.View<PhoneRegisteView>()));
 
             view.GotoChangePasswordViewBtn.onClick.Invoke();
-            var change = View<AccountChangePasswordView>();
+            var change = TestHost.View<AccountChangePasswordView>();
             Assert.False(Shown(view));
             Assert.True(Shown(change));
             Assert.Equal(account, change.AccountInputField.text);
@@ -169,7 +166,7 @@ namespace Accounts.Tests
         public void UsedAccountsDropdownFillsTheAccountField()
         {
             var sdk = TestHost.Bootstrap();
-            var view = View<AccountLoginView>();
+            var view = TestHost.View<AccountLoginView>();
             string first = TestHost.NewAccount(), second = TestHost.NewAccount();
             foreach (var account in new[] { first, second })
             {
@@ -201,7 +198,7 @@ namespace Accounts.Tests
         {
             var sdk = TestHost.Bootstrap(TestHost.PasswordConfig(PasswordAuthAccountType.Email, PasswordAuthAccountType.Email));
             OpenLoginWindow(sdk);
-            var view = View<EmailLoginRegisteView>();
+            var view = TestHost.View<EmailLoginRegisteView>();
             Assert.True(Shown(view) && Shown(view.LoginView) && !Shown(view.RegisteView));
 
             // An unknown account: the warning dialog, then the register tab suggests it.
@@ -261,9 +258,9 @@ namespace Accounts.Tests
         {
             var sdk = TestHost.Bootstrap();
             OpenLoginWindow(sdk);
-            var login = View<AccountLoginView>();
+            var login = TestHost.View<AccountLoginView>();
             login.GotoPhoneRegisteViewBtn.onClick.Invoke();
-            var view = View<PhoneRegisteView>();
+            var view = TestHost.View<PhoneRegisteView>();
             Assert.True(Shown(view) && Shown(view.TwoStep1Tran) && !Shown(view.TwoStep2Tran) && !Shown(login));
 
             var phone = TestHost.NewPhone();
@@ -294,10 +291,10 @@ namespace Accounts.Tests
             var sdk = TestHost.Bootstrap();
             var phone = TestHost.NewAccount("Passw0rd1", phone: true);
             OpenLoginWindow(sdk);
-            var login = View<AccountLoginView>();
+            var login = TestHost.View<AccountLoginView>();
             login.AccountInputField.text = phone;
             login.GotoChangePasswordViewBtn.onClick.Invoke();
-            var view = View<AccountChangePasswordView>();
+            var view = TestHost.View<AccountChangePasswordView>();
             Assert.True(Shown(view) && view.SendSmsContentGa.activeSelf);
 
             Agree(view.SendSmsBtn);
@@ -314,7 +311,7 @@ namespace Accounts.Tests
         public void InformationViewFollowsStateAndConfigAndChangesTheEmail()
         {
             var sdk = TestHost.Bootstrap(TestHost.PasswordConfig(PasswordAuthAccountType.Mixed, PasswordAuthAccountType.Email));
-            var view = View<AccountInformationView>();
+            var view = TestHost.View<AccountInformationView>();
             sdk.ShowAccountData();
             Assert.False(Shown(view.BtnContent));
             Assert.False(view.EmailInputField.transform.parent.gameObject.activeSelf);
@@ -329,7 +326,7 @@ namespace Accounts.Tests
             Assert.Equal(phone, view.PhoneNumberInputField.text);
 
             view.ChangeEmailBtn.onClick.Invoke();
-            var change = View<ChangeEmailView>();
+            var change = TestHost.View<ChangeEmailView>();
             Assert.True(Shown(change) && !Shown(view));
             Assert.False(Shown(change.EmailInputField));
             var email = TestHost.NewEmail();
@@ -356,7 +353,7 @@ namespace Accounts.Tests
             SdkEvents.OnClickBindApple += onApple;
             try
             {
-                var view = View<AccountInformationView>();
+                var view = TestHost.View<AccountInformationView>();
                 var email = TestHost.NewAccount();
                 Assert.True(AccountSdkController.EmailOrPhoneLogin(email, "Passw0rd1").Result.Item1);
                 sdk.ShowAccountData();
@@ -370,7 +367,7 @@ namespace Accounts.Tests
 
                 sdk.ShowAccountData();
                 view.BindPhoneBtn.onClick.Invoke();
-                var verify = View<CommonPhoneVerifyView>();
+                var verify = TestHost.View<CommonPhoneVerifyView>();
                 Assert.True(Shown(verify) && verify.BindPhoneImageGa.activeSelf && !verify.ChangePhoneImageGa.activeSelf);
                 var phone = TestHost.NewPhone();
                 verify.PhoneNumberInputField.text = phone;
@@ -400,11 +397,11 @@ namespace Accounts.Tests
             var phone = TestHost.NewAccount("Passw0rd1", phone: true);
             var id = TestHost.Server.FindAccount(phone).Id;
             Assert.True(AccountSdkController.EmailOrPhoneLogin(phone, "Passw0rd1").Result.Item1);
-            var view = View<AccountInformationView>();
+            var view = TestHost.View<AccountInformationView>();
             sdk.ShowAccountData();
             Assert.True(Shown(view.ChangePhoneBtn) && !Shown(view.BindPhoneBtn));
             view.ChangePhoneBtn.onClick.Invoke();
-            var verify = View<CommonPhoneVerifyView>();
+            var verify = TestHost.View<CommonPhoneVerifyView>();
             Assert.True(Shown(verify) && verify.ChangePhoneImageGa.activeSelf);
             var send = verify.transform.Find("Content/SmsContent/SendSmsBtn").GetComponent<Button>();
 

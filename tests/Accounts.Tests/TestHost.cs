@@ -111,6 +111,10 @@ namespace Accounts.Tests
             lock (Messages) return Messages.Exists(m => m.Contains(text));
         }
 
+        /// <summary>The facade's view of that type, as the SDK made it.</summary>
+        public static T View<T>() where T : BaseUIView =>
+            AccountSdkUIFacade.GetAccountSdkUIFacade().GetComponentsInChildren<T>(true)[0];
+
         /// <summary>The newest open dialog under the SDK's canvas, or null.</summary>
         public static UIWindowDialog LatestDialog()
         {
