@@ -17,7 +17,6 @@ namespace BraroNia.Stubs.Server
         public string Text { get; set; }
         public string Code { get; set; }
         public string Link { get; set; }
-        public DateTimeOffset SentAt { get; set; }
 
         public override string ToString() => $"[outbox] {Channel} to {To} ({Purpose}): {Text}";
     }
@@ -30,7 +29,6 @@ namespace BraroNia.Stubs.Server
 
         internal void Send(OutboxMessage message)
         {
-            message.SentAt = DateTimeOffset.UtcNow;
             lock (_messages) _messages.Add(message);
             if (Print) Console.WriteLine(message);
         }

@@ -75,8 +75,6 @@ namespace BraroNia.Stubs.Server
         /// <summary>http://127.0.0.1:PORT, no trailing slash.</summary>
         public string BaseUrl => "http://127.0.0.1:" + Port;
 
-        public bool IsRunning => _listener != null && _listener.IsListening;
-
         public ServicesServer()
         {
             const int badAuthArgs = (int)LoginErrorKind.InvalidArgument;

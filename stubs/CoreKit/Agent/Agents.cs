@@ -344,16 +344,6 @@ namespace CoreKit.Agent
             public string channelOrderId;
         }
 
-        /// <summary>The arguments of one callPay.</summary>
-        public class PayCall
-        {
-            public string orderId;
-            public string productId;
-            public string productName;
-            public long price;
-            public string extra;
-        }
-
         private readonly Queue<(PayState State, string Extra)> _nextPayOutcomes = new Queue<(PayState, string)>();
         private readonly List<HistoryOrder> _history = new List<HistoryOrder>();
 
@@ -362,7 +352,6 @@ namespace CoreKit.Agent
         }
 
         // What the agent was given; lock the list to read it while calls may still come.
-        public readonly List<PayCall> PayCalls = new List<PayCall>();
         public readonly List<string> ConfirmPaySuccessCalls = new List<string>();
         public readonly List<ProductRequestInfo[]> RequestProductInfoCalls = new List<ProductRequestInfo[]>();
 
@@ -398,15 +387,6 @@ namespace CoreKit.Agent
         /// </summary>
         public void callPay(string orderId, string productId, string productName, long price, string extra)
         {
-            Record(PayCalls, new PayCall
-            {
-                orderId = orderId,
-                productId = productId,
-                productName = productName,
-                price = price,
-                extra = extra,
-            });
-
             (PayState State, string Extra) outcome;
             lock (_nextPayOutcomes)
             {
