@@ -21,7 +21,6 @@ namespace BraroNia.Stubs.Server
         private class OrderRecord
         {
             public long AccountId;
-            public Guid SkuId;
             public Order Order;
         }
 
@@ -100,7 +99,7 @@ namespace BraroNia.Stubs.Server
                 Payload = sku.Sku.Item_config,
                 Extra = args.Extra,
             };
-            _orders[order.Id] = new OrderRecord { AccountId = session.AccountId, SkuId = sku.Sku.Id, Order = order };
+            _orders[order.Id] = new OrderRecord { AccountId = session.AccountId, Order = order };
             return new PurchaseReply { Order = order };
         }
 
@@ -127,9 +126,9 @@ namespace BraroNia.Stubs.Server
 
         private ListOrderReply ClaimUnshippedOrders(SessionRecord session)
         {
-            var claimed = OrdersOf(session).Where(r => r.Order.Status == OrderStatus.Paid).Select(r => r.Order).ToList();
-            foreach (var order in claimed) order.Status = OrderStatus.Claimed;
-            return new ListOrderReply { Orders = claimed };
+            var claimed = ListUnshippedOrders(session);
+            foreach (var order in claimed.Orders) order.Status = OrderStatus.Claimed;
+            return claimed;
         }
 
         private IEnumerable<OrderRecord> OrdersOf(SessionRecord session) =>

@@ -75,14 +75,10 @@ namespace BraroNia.Stubs.Server
         private long _nextAccountId = 100001;
         private long _nextPlayerId = 500001;
 
-        /// <summary>How long an issued token lasts.</summary>
-        public TimeSpan TokenLifetime { get; set; } = TimeSpan.FromHours(24);
-
-        /// <summary>How long a sent code can be used.</summary>
-        public TimeSpan CodeLifetime { get; set; } = TimeSpan.FromMinutes(10);
-
-        /// <summary>How long a mailed link can be followed.</summary>
-        public TimeSpan LinkLifetime { get; set; } = TimeSpan.FromHours(1);
+        // how long an issued token lasts, a sent code can be used, and a mailed link followed
+        private static readonly TimeSpan TokenLifetime = TimeSpan.FromHours(24);
+        private static readonly TimeSpan CodeLifetime = TimeSpan.FromMinutes(10);
+        private static readonly TimeSpan LinkLifetime = TimeSpan.FromHours(1);
 
         // ---- calls a test (or the command line) makes ----
 

@@ -45,9 +45,6 @@ namespace UniRx
 
         public static IObservable<T> ToObservable<T>(this Task<T> task) => TaskObservableExtensions.ToObservable(task);
 
-        public static IObservable<System.Reactive.Unit> ToObservable(this Task task) =>
-            TaskObservableExtensions.ToObservable(task);
-
         /// <summary>A task for the last value; it fails when the sequence fails or is empty.</summary>
         public static Task<T> ToTask<T>(this IObservable<T> source) => TaskObservableExtensions.ToTask(source);
 

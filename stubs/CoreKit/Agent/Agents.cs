@@ -108,7 +108,7 @@ namespace CoreKit.Agent
         }
 
         /// <summary>Milliseconds between a call and the agent's answer.</summary>
-        public int ReplyDelayMs { get; set; } = 50;
+        public const int ReplyDelayMs = 50;
 
         /// <summary>The account agent of a sign-in type; one per type, never null.</summary>
         public SdkAgent GetAccountAgent(UniversalSdkType type)
@@ -165,13 +165,9 @@ namespace CoreKit.Agent
         /// <summary>Runs an agent's answer after ReplyDelayMs on a worker thread.</summary>
         internal void Answer(Action answer)
         {
-            var delay = ReplyDelayMs;
             Task.Run(async () =>
             {
-                if (delay > 0)
-                {
-                    await Task.Delay(delay);
-                }
+                await Task.Delay(ReplyDelayMs);
 
                 try
                 {
@@ -357,9 +353,8 @@ namespace CoreKit.Agent
 
         // ---- test-facing ----
 
-        /// <summary>What callPrePayInfo answers: the pay option (not cancel by default) and extra.</summary>
+        /// <summary>What callPrePayInfo answers: the pay option (not cancel by default).</summary>
         public PayWayOptionType PrePayOption = PayWayOptionType.OptionStore;
-        public string PrePayExtra = "";
 
         /// <summary>Queues the outcome of the next callPay; extra is the receipt it reports.</summary>
         public void SetNextPayOutcome(PayState state, string extra = "")
@@ -399,7 +394,7 @@ namespace CoreKit.Agent
 
         public Task<PrePayInfo> callPrePayInfo()
         {
-            return Task.FromResult(new PrePayInfo { PayWayOptionType = PrePayOption, Extra = PrePayExtra });
+            return Task.FromResult(new PrePayInfo { PayWayOptionType = PrePayOption, Extra = "" });
         }
 
         public Task<List<HistoryOrder>> callGetHistoryOrders(string extra)
