@@ -33,12 +33,6 @@ namespace BraroNia.Stubs.Server
             if (Print) Console.WriteLine(message);
         }
 
-        /// <summary>All messages so far, oldest first.</summary>
-        public IReadOnlyList<OutboxMessage> Messages
-        {
-            get { lock (_messages) return _messages.ToList(); }
-        }
-
         /// <summary>The latest message to that phone or address, or null.</summary>
         public OutboxMessage LastTo(string to)
         {

@@ -1,8 +1,6 @@
 // Stands in for the sign-in and payment services when run by hand:
 //   dotnet run --project stubs/Server -- [PORT] [--account EMAIL_OR_PHONE:PASSWORD]... [--sku PRODUCT_ID:PRICE[:NAME]]...
-// PORT falls back to BRARONIA_SERVER_PORT, then 5080. While it runs, lines on standard input make
-// the test-only calls: "paid ORDER_ID", "ban ACCOUNT", "unban ACCOUNT", "sku PRODUCT_ID PRICE [NAME]",
-// "outbox", "quit".
+// PORT falls back to BRARONIA_SERVER_PORT, then 5080. Ctrl-C or SIGTERM stops it.
 using System;
 using System.Runtime.InteropServices;
 using System.Threading;
@@ -64,8 +62,6 @@ namespace BraroNia.Stubs.Server
                 context.Cancel = true;
                 done.Set();
             });
-            var commands = new Thread(() => Commands(server, done)) { IsBackground = true };
-            commands.Start();
             done.Wait();
             server.Stop();
             Console.WriteLine("[server] stopped");
@@ -76,47 +72,6 @@ namespace BraroNia.Stubs.Server
         {
             var sku = server.AddSku(productId, productId, name, int.Parse(price));
             Console.WriteLine("[server] SKU " + sku.Id + " " + name + " " + price + " " + sku.Item_config);
-        }
-
-        /// <summary>Test-only calls typed on standard input; with no input it just keeps serving.</summary>
-        private static void Commands(ServicesServer server, ManualResetEventSlim done)
-        {
-            string line;
-            while ((line = Console.ReadLine()) != null)
-            {
-                var words = line.Trim().Split(' ', StringSplitOptions.RemoveEmptyEntries);
-                if (words.Length == 0) continue;
-                try
-                {
-                    switch (words[0])
-                    {
-                        case "paid":
-                            Console.WriteLine("[server] " + server.MarkPaid(long.Parse(words[1])));
-                            break;
-                        case "ban":
-                        case "unban":
-                            server.Ban(words[1], words[0] == "ban");
-                            Console.WriteLine("[server] " + words[0] + " " + words[1]);
-                            break;
-                        case "sku":
-                            AddSku(server, words[1], words[2], words.Length > 3 ? words[3] : words[1]);
-                            break;
-                        case "outbox":
-                            foreach (var m in server.Outbox.Messages) Console.WriteLine(m);
-                            break;
-                        case "quit":
-                            done.Set();
-                            return;
-                        default:
-                            Console.WriteLine("[server] commands: paid ORDER_ID | ban ACCOUNT | unban ACCOUNT | sku PRODUCT_ID PRICE [NAME] | outbox | quit");
-                            break;
-                    }
-                }
-                catch (Exception e)
-                {
-                    Console.WriteLine("[server] " + e.Message);
-                }
-            }
         }
     }
 }
