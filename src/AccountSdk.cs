@@ -157,6 +157,7 @@ namespace BraroNia.Services.Accounts
 
                 Debug.Log("agent onLoginCallback receive");
                 Debug.Log($"is the some agent: {currentAgent == agent}");
+                if (currentAgent != agent) return;
 
                 subject.OnNext((currentAgent, Result<AgentLoginResponse, SdkError>.Ok(new AgentLoginResponse()
                 {
@@ -169,6 +170,7 @@ namespace BraroNia.Services.Accounts
             {
                 Debug.Log("receive agent LoginFail callback");
                 Debug.Log($"is the some agent: {currentAgent == agent}");
+                if (currentAgent != agent) return;
 
                 subject.OnNext((currentAgent,
                     Result<AgentLoginResponse, SdkError>.Err(error)));
@@ -183,8 +185,8 @@ namespace BraroNia.Services.Accounts
 
             agent.callLogin(extra);
 
-            // The hub callbacks are shared by every agent, so tuples from other agents are
-            // filtered out. The handlers are detached only when this agent's own reply passes
+            // The hub callbacks are shared by every agent, so the handlers above ignore replies
+            // from other agents. The handlers are detached only when this agent's own reply passes
             // through.
             return subject
                 .Where(tuple => tuple.Item1 == agent)
@@ -278,7 +280,15 @@ namespace BraroNia.Services.Accounts
                             return Observable.Return<IResult<SdkState, Failure<BindErrorKind>>>(Result<SdkState, Failure<BindErrorKind>>.Err(
                                 new Failure<BindErrorKind>()
                                 {
-                                    Error = (BindErrorKind)ex.Result.Error,
+                                    Error = ex.Result.Error switch
+                                    {
+                                        (int)UserAuthService.BindingErrorKind.AlreadyExists => BindErrorKind.AlreadyExists,
+                                        (int)GenericErrCode.InvalidArgument => BindErrorKind.InvalidArgument,
+                                        (int)GenericErrCode.Unauthenticated => BindErrorKind.Unauthenticated,
+                                        (int)GenericErrCode.Timeout => BindErrorKind.Timeout,
+                                        _ => BindErrorKind.UnExpected,
+                                    },
+                                    Exception = ex,
                                 }));
                         })
                         .Catch<IResult<SdkState, Failure<BindErrorKind>>, Exception>(ex =>
@@ -421,10 +431,11 @@ namespace BraroNia.Services.Accounts
                                 $"bind failed and got unknown exception, type: {type}, e: {ex}");
                             Debug.LogException(ex);
                             return Observable.Return<IResult<UserAuthService.InspectResult, Failure<UserAuthService.InspectErrorKind>>>(
-                                Result<UserAuthService.InspectResult, Failure<UserAuthService.InspectErrorKind>>.Ok(
-                                    new UserAuthService.InspectResult
+                                Result<UserAuthService.InspectResult, Failure<UserAuthService.InspectErrorKind>>.Err(
+                                    new Failure<UserAuthService.InspectErrorKind>()
                                     {
-                                        Ok = false,
+                                        Error = UserAuthService.InspectErrorKind.NetworkUnavailable,
+                                        Exception = ex,
                                     }));
                         });
                 });
@@ -549,7 +560,7 @@ namespace BraroNia.Services.Accounts
             var type = options.Type ?? StateManager.Config.GetDefaultGrantTypeKey();
             var autoRenew = options.AutoRenew ?? true;
             var extra = options.Extra ?? "";
-            if (options.Type == 0)
+            if (type == 0)
             {
                 throw new Exception("invalid grantType config");
             }
@@ -587,8 +598,9 @@ namespace BraroNia.Services.Accounts
                                 return Observable.Create<IResult<SdkState, Failure<LoginErrorCode>>>(
                                     (observer) =>
                                     {
-                                        // Both close listeners are removed together, so whichever
-                                        // view closes first ends the wait.
+                                        // Both close listeners and the login-result listener are
+                                        // removed together, so whichever view closes first ends the
+                                        // wait.
                                         void OnClose()
                                         {
                                             EventSystem.RemoveListener(
@@ -597,6 +609,7 @@ namespace BraroNia.Services.Accounts
                                             EventSystem.RemoveListener(
                                                 NewUIEventEnum.CloseLoginView,
                                                 OnClose);
+                                            SdkEvents.LoginResultAction -= LoginResultAction;
 
                                             observer.OnNext(
                                                 Result<SdkState, Failure<LoginErrorCode>>
@@ -615,10 +628,12 @@ namespace BraroNia.Services.Accounts
                                             IResult<AccountSuccessResult, Failure<AccountFailResult>>
                                                 loginResult)
                                         {
-                                            // Detaches itself before emitting, so a later login
-                                            // result from the window is not pushed into a
-                                            // completed observer.
+                                            // Detaches itself and the close listeners before
+                                            // emitting, so a later login result or close from the
+                                            // window is not pushed into a completed observer.
                                             SdkEvents.LoginResultAction -= LoginResultAction;
+                                            EventSystem.RemoveListener(NewUIEventEnum.CloseCloudSaveView, OnClose);
+                                            EventSystem.RemoveListener(NewUIEventEnum.CloseLoginView, OnClose);
 
                                             observer.OnNext(loginResult.IsOk()
                                                 ? Result<SdkState, Failure<LoginErrorCode>>.Ok(

@@ -141,6 +141,25 @@ namespace Accounts.Tests
         }
 
         [Fact]
+        public void PlatformLoginWaitsForItsOwnAgentWhileAnotherAgentAnswers()
+        {
+            var sdk = TestHost.Bootstrap();
+            Hub.SignInPlatformUser(UniversalSdkType.Google, NewId(), "Gina");
+            var onLogin = Hub.Callback.onLogin?.GetInvocationList().Length ?? 0;
+            var onLoginFail = Hub.Callback.onLoginFail?.GetInvocationList().Length ?? 0;
+            var apple = Hub.GetAccountAgent(UniversalSdkType.Apple);
+
+            var login = sdk.Login(UniversalSdkType.SdkTypeGpgs).ToTask();
+            Hub.Callback.onLoginFail(new SdkError { errorCode = SdkAgent.NotSignedInErrorCode, message = "Apple" }, apple);
+            Hub.Callback.onLogin("{}", apple);
+
+            Assert.True(login.Wait(10000), "no result within 10 s");
+            Assert.True(login.Result.IsOk());
+            Assert.Equal(onLogin, Hub.Callback.onLogin?.GetInvocationList().Length ?? 0);
+            Assert.Equal(onLoginFail, Hub.Callback.onLoginFail?.GetInvocationList().Length ?? 0);
+        }
+
+        [Fact]
         public void BindAddsGooglePlayAndAppleToTheSignedInAccount()
         {
             var sdk = TestHost.Bootstrap();
@@ -183,6 +202,17 @@ namespace Accounts.Tests
             {
                 Assert.Throws<NotImplementedException>(() => sdk.Bind(type));
             }
+        }
+
+        [Fact]
+        public void BindWhileSignedOutIsRefusedAsUnauthenticated()
+        {
+            var sdk = TestHost.Bootstrap();
+            Hub.SignInPlatformUser(UniversalSdkType.Google, NewId(), "G");
+
+            var refused = Wait(sdk.Bind(UniversalSdkType.SdkTypeGpgs));
+            Assert.Equal(AccountSdk.BindErrorKind.Unauthenticated, refused.Error.Error);
+            Assert.IsType<BraroNia.Services.UserAuthService.ApiException<BraroNia.Services.UserAuthService.ErrorResponse>>(refused.Error.Exception);
         }
 
         [Fact]

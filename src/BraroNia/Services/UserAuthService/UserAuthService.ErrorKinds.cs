@@ -40,7 +40,7 @@ namespace BraroNia.Services.UserAuthService
 
     /// <summary>
     /// Binding refusals. AlreadyExists (the identity is held by another account) is 0, the
-    /// number AccountSdk.BindErrorKind gives it, since Bind casts the code to that enum.
+    /// number AccountSdk.BindErrorKind gives it; Bind maps these codes to that enum.
     /// </summary>
     public enum BindingErrorKind : int
     {
@@ -53,6 +53,7 @@ namespace BraroNia.Services.UserAuthService
     public enum InspectErrorKind : int
     {
         InvalidArgument = 10000,
+        NetworkUnavailable = 10005,
         NativeClientError = 10008,
     }
 }
