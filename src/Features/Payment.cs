@@ -118,10 +118,9 @@ namespace BraroNia.Services.Accounts.Features
             ListSku()
                 .Do(res =>
                 {
-                    // If the SKU listing failed, Unwrap on an error result is not reached, because
-                    // only a successful login gets here. A failed listing with a successful login
-                    // still reaches Unwrap.
-                    if (result.IsOk())
+                    // Only a successful login with a successful SKU listing gets here, so Unwrap is
+                    // never reached on an error result; a failed listing requests no products.
+                    if (result.IsOk() && res.IsOk())
                     {
                         // Skus whose Item_config is not valid JSON or has no ProductId are
                         // dropped. They become default entries with a null id, which the Where
@@ -359,19 +358,20 @@ namespace BraroNia.Services.Accounts.Features
                 Debug.Log("CallNativePurchase");
                 var agent = this._adaptor.AgentHub.GetPayAgent(type);
                 var subject =
-                    new Subject<(ParamPay, PayState, SdkAgent)>();
+                    new AsyncSubject<(ParamPay, PayState, SdkAgent)>();
 
                 if (agent is null)
                 {
                     throw new Exception("invalid agent");
                 }
 
-                // This handler is added to the shared onPay callback on every purchase and is
-                // never removed. Each later pay callback therefore calls OnNext on the subjects of
-                // earlier purchases too, which have already completed and ignore it. The callback
-                // is not filtered by agent or order id.
-                this._adaptor.AgentHub.Callback.onPay += (json, state, currentAgent) =>
+                // This handler is added to the shared onPay callback on every purchase and removes
+                // itself on the first pay callback it receives. The callback is not filtered by
+                // agent or order id.
+                Action<ParamPay, PayState, SdkAgent> onPay = null;
+                onPay = (json, state, currentAgent) =>
                 {
+                    this._adaptor.AgentHub.Callback.onPay -= onPay;
                     Debug.Log("receive agent callback");
                     Debug.Log($"agent onPayCallback receive: {json}");
                     Debug.Log($"is the some agent: {currentAgent == agent}");
@@ -380,7 +380,8 @@ namespace BraroNia.Services.Accounts.Features
                     try
                     {
                         // Completing after the first value makes the native result a single
-                        // emission, so AndThen continues exactly once per purchase.
+                        // emission, so AndThen continues exactly once per purchase. The
+                        // AsyncSubject keeps that value for a subscriber that comes later.
                         subject.OnCompleted();
                     }
                     catch (System.Exception ee)
@@ -391,6 +392,7 @@ namespace BraroNia.Services.Accounts.Features
 
                     Debug.Log("call on completed");
                 };
+                this._adaptor.AgentHub.Callback.onPay += onPay;
 
                 GenericItemConfig option;
 
@@ -413,8 +415,9 @@ namespace BraroNia.Services.Accounts.Features
                 }
 
                 Debug.Log($"call pay {order.Id}, payload: {order.Payload}");
-                // The handler is registered before callPay so that a store callback raised
-                // synchronously inside callPay is not missed.
+                // The handler is registered before callPay, and the AsyncSubject keeps its result
+                // until the subscription below, so a store callback raised synchronously inside
+                // callPay is not missed.
                 agent.callPay(
                     order.Id.ToString(),
                     option.ProductId.ToString(),
@@ -621,9 +624,9 @@ namespace BraroNia.Services.Accounts.Features
             }
 
             Debug.Log("UpsertOrderInCache.GetOriginOrders: " + order.Id);
-            // Distinct uses Order equality, so an order whose fields changed, such as its status,
-            // can appear twice with the same Id rather than being replaced.
-            var newOrders = originOrders.Concat(new[] {order}).Distinct().ToList();
+            // An entry with the same Id is replaced, so an order whose fields changed, such as its
+            // status, appears once.
+            var newOrders = originOrders.Where(o => o.Id != order.Id).Concat(new[] {order}).ToList();
             StateManager.Cache.SaveObject(CacheTag, newOrders);
             Debug.Log("UpsertOrderInCache.SaveObject: " + order.Id);
 

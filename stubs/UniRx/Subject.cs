@@ -1,4 +1,4 @@
-// Stand-in for UniRx's Subject<T> and Disposable.Empty, handing on to System.Reactive's.
+// Stand-in for UniRx's Subject<T>, AsyncSubject<T> and Disposable.Empty, handing on to System.Reactive's.
 using System;
 
 namespace UniRx
@@ -17,6 +17,20 @@ namespace UniRx
         public IDisposable Subscribe(IObserver<T> observer) => _inner.Subscribe(observer);
 
         public void Dispose() => _inner.Dispose();
+    }
+
+    /// <summary>Keeps the last value and hands it on at completion, also to subscribers that come later.</summary>
+    public sealed class AsyncSubject<T> : IObserver<T>, IObservable<T>
+    {
+        private readonly System.Reactive.Subjects.AsyncSubject<T> _inner = new System.Reactive.Subjects.AsyncSubject<T>();
+
+        public void OnNext(T value) => _inner.OnNext(value);
+
+        public void OnError(Exception error) => _inner.OnError(error);
+
+        public void OnCompleted() => _inner.OnCompleted();
+
+        public IDisposable Subscribe(IObserver<T> observer) => _inner.Subscribe(observer);
     }
 
     public static class Disposable

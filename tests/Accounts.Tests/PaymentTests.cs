@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Net.Http;
 using System.Threading.Tasks;
 using BraroNia.Payment.V1;
 using BraroNia.Services.Accounts.Features;
@@ -72,6 +73,33 @@ namespace Accounts.Tests
             Assert.Equal(BasePayAgent.ConsumeType.SubscriptionProduct, products.Single(p => p.id == pass).consumeType);
             Assert.Equal(BasePayAgent.ConsumeType.NotConsumableProduct, products.Single(p => p.id == skin).consumeType);
             Assert.All(products, p => Assert.False(string.IsNullOrEmpty(p.id))); // the two broken SKUs are dropped
+        }
+
+        [Fact]
+        public async Task AFailedProductListingAfterALoginThrowsNothing()
+        {
+            TestHost.Bootstrap();
+            var thrown = new List<Exception>();
+            EventHandler<UnobservedTaskExceptionEventArgs> unobserved = (s, e) =>
+            {
+                lock (thrown) thrown.Add(e.Exception);
+            };
+            TaskScheduler.UnobservedTaskException += unobserved;
+            try
+            {
+                // No pay service at this address: the SKU listing fails while the login succeeds.
+                new Payment(new HttpClient { BaseAddress = new Uri(TestHost.Server.BaseUrl + "/no-pay/") });
+                Assert.True((await AccountSdkController.EmailOrPhoneLogin(TestHost.NewAccount(), "Passw0rd1")).Item1);
+                await Task.Delay(1000);
+                GC.Collect();
+                GC.WaitForPendingFinalizers();
+                GC.Collect();
+                lock (thrown) Assert.DoesNotContain(thrown, ex => ex.ToString().Contains("/no-pay/"));
+            }
+            finally
+            {
+                TaskScheduler.UnobservedTaskException -= unobserved;
+            }
         }
 
         [Fact]
