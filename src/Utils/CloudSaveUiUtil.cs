@@ -114,8 +114,8 @@ namespace BraroNia.Services.Accounts.Utils
                     showIntervalText.text = string.Format(Localization.Instance.GetNetLocalization("cloudsave/reget_sms", "({0})秒后重新获取"), (int)time + 1);
                 }
 
-                if (SendSMSCodeBtn == null) yield break;
                 yield return Timing.WaitForOneFrame;
+                if (SendSMSCodeBtn == null) yield break;
             }
             if (ShowSendSmsSprite != null)
             {

@@ -11,7 +11,7 @@ namespace BraroNia.Services.Accounts.Utils
     public static class EventSystem
     {
         //Message handling
-        private static ConcurrentDictionary<UInt32, Delegate> mEventTable = new ConcurrentDictionary<UInt32, Delegate>();
+        private static ConcurrentDictionary<Enum, Delegate> mEventTable = new ConcurrentDictionary<Enum, Delegate>();
 
         public class BroadcastException : Exception
         {
@@ -43,72 +43,71 @@ namespace BraroNia.Services.Accounts.Utils
         //No parameters
         public static void AddListener(Enum eventType, Action handler)
         {
-            // OnListenerAdding must run first: it creates the null entry that the indexer read
-            // below depends on, and it rejects a handler whose delegate type differs from the
-            // stored one.
-            UInt32 key = (UInt32) eventType.GetHashCode();
+            // OnListenerAdding must run first: it rejects a handler whose delegate type differs
+            // from the stored one.
+            Enum key = eventType;
             OnListenerAdding(key, handler);
-            // Read, combine and write are separate steps, so two threads adding to one key at once
-            // can lose a handler even though the dictionary is concurrent.
-            mEventTable[key] = (Action) mEventTable[key] + handler;
+            // AddOrUpdate reads, combines and writes as one step, so two threads adding to one key
+            // at once keep both handlers.
+            mEventTable.AddOrUpdate(key, handler, (k, d) => (Action) d + handler);
         }
 
         //Single parameter
         public static void AddListener<T>(Enum eventType, Action<T> handler)
         {
-            UInt32 key = (UInt32) eventType.GetHashCode();
+            Enum key = eventType;
             OnListenerAdding(key, handler);
-            mEventTable[key] = (Action<T>) mEventTable[key] + handler;
+            mEventTable.AddOrUpdate(key, handler, (k, d) => (Action<T>) d + handler);
         }
 
         //Two parameters
         public static void AddListener<T, U>(Enum eventType, Action<T, U> handler)
         {
-            UInt32 key = (UInt32) eventType.GetHashCode();
+            Enum key = eventType;
             OnListenerAdding(key, handler);
-            mEventTable[key] = (Action<T, U>) mEventTable[key] + handler;
+            mEventTable.AddOrUpdate(key, handler, (k, d) => (Action<T, U>) d + handler);
         }
 
         //Three parameters
         public static void AddListener<T, U, V>(Enum eventType, Action<T, U, V> handler)
         {
-            UInt32 key = (UInt32) eventType.GetHashCode();
+            Enum key = eventType;
             OnListenerAdding(key, handler);
-            mEventTable[key] = (Action<T, U, V>) mEventTable[key] + handler;
+            mEventTable.AddOrUpdate(key, handler, (k, d) => (Action<T, U, V>) d + handler);
         }
 
         //Four parameters
         public static void AddListener<T, U, V, X>(Enum eventType, Action<T, U, V, X> handler)
         {
-            UInt32 key = (UInt32) eventType.GetHashCode();
+            Enum key = eventType;
             OnListenerAdding(key, handler);
-            mEventTable[key] = (Action<T, U, V, X>) mEventTable[key] + handler;
+            mEventTable.AddOrUpdate(key, handler, (k, d) => (Action<T, U, V, X>) d + handler);
         }
 
         //Five parameters
         public static void AddListener<T, U, V, X, Y>(Enum eventType, Action<T, U, V, X, Y> handler)
         {
-            UInt32 key = (UInt32) eventType.GetHashCode();
+            Enum key = eventType;
             OnListenerAdding(key, handler);
-            mEventTable[key] = (Action<T, U, V, X, Y>) mEventTable[key] + handler;
+            mEventTable.AddOrUpdate(key, handler, (k, d) => (Action<T, U, V, X, Y>) d + handler);
         }
 
         //Six parameters
         public static void AddListener<T, U, V, X, Y, Z>(Enum eventType, Action<T, U, V, X, Y, Z> handler)
         {
-            UInt32 key = (UInt32) eventType.GetHashCode();
+            Enum key = eventType;
             OnListenerAdding(key, handler);
-            mEventTable[key] = (Action<T, U, V, X, Y, Z>) mEventTable[key] + handler;
+            mEventTable.AddOrUpdate(key, handler, (k, d) => (Action<T, U, V, X, Y, Z>) d + handler);
         }
 
         //No parameters
         public static void RemoveListener(Enum eventType, Action handler)
         {
-            UInt32 key = (UInt32) eventType.GetHashCode();
+            Enum key = eventType;
             // OnListenerRemoving throws if the key is unknown, its entry is null, or the handler
             // type differs, so a remove is only valid after a matching add.
             OnListenerRemoving(key, handler);
-            mEventTable[key] = (Action) mEventTable[key] - handler;
+            mEventTable.AddOrUpdate(key, (Delegate) null, (k, d) => (Action) d - handler);
             // Removing the last handler leaves null, and OnListenerRemoved then drops the key so a
             // later add starts from a fresh entry.
             OnListenerRemoved(key);
@@ -117,54 +116,54 @@ namespace BraroNia.Services.Accounts.Utils
         //Single parameter
         public static void RemoveListener<T>(Enum eventType, Action<T> handler)
         {
-            UInt32 key = (UInt32) eventType.GetHashCode();
+            Enum key = eventType;
             OnListenerRemoving(key, handler);
-            mEventTable[key] = (Action<T>) mEventTable[key] - handler;
+            mEventTable.AddOrUpdate(key, (Delegate) null, (k, d) => (Action<T>) d - handler);
             OnListenerRemoved(key);
         }
 
         //Two parameters
         public static void RemoveListener<T, U>(Enum eventType, Action<T, U> handler)
         {
-            UInt32 key = (UInt32) eventType.GetHashCode();
+            Enum key = eventType;
             OnListenerRemoving(key, handler);
-            mEventTable[key] = (Action<T, U>) mEventTable[key] - handler;
+            mEventTable.AddOrUpdate(key, (Delegate) null, (k, d) => (Action<T, U>) d - handler);
             OnListenerRemoved(key);
         }
 
         //Three parameters
         public static void RemoveListener<T, U, V>(Enum eventType, Action<T, U, V> handler)
         {
-            UInt32 key = (UInt32) eventType.GetHashCode();
+            Enum key = eventType;
             OnListenerRemoving(key, handler);
-            mEventTable[key] = (Action<T, U, V>) mEventTable[key] - handler;
+            mEventTable.AddOrUpdate(key, (Delegate) null, (k, d) => (Action<T, U, V>) d - handler);
             OnListenerRemoved(key);
         }
 
         //Four parameters
         public static void RemoveListener<T, U, V, X>(Enum eventType, Action<T, U, V, X> handler)
         {
-            UInt32 key = (UInt32) eventType.GetHashCode();
+            Enum key = eventType;
             OnListenerRemoving(key, handler);
-            mEventTable[key] = (Action<T, U, V, X>) mEventTable[key] - handler;
+            mEventTable.AddOrUpdate(key, (Delegate) null, (k, d) => (Action<T, U, V, X>) d - handler);
             OnListenerRemoved(key);
         }
 
         //Five parameters
         public static void RemoveListener<T, U, V, X, Y>(Enum eventType, Action<T, U, V, X, Y> handler)
         {
-            UInt32 key = (UInt32) eventType.GetHashCode();
+            Enum key = eventType;
             OnListenerRemoving(key, handler);
-            mEventTable[key] = (Action<T, U, V, X, Y>) mEventTable[key] - handler;
+            mEventTable.AddOrUpdate(key, (Delegate) null, (k, d) => (Action<T, U, V, X, Y>) d - handler);
             OnListenerRemoved(key);
         }
 
         //Six parameters
         public static void RemoveListener<T, U, V, X, Y, Z>(Enum eventType, Action<T, U, V, X, Y, Z> handler)
         {
-            UInt32 key = (UInt32) eventType.GetHashCode();
+            Enum key = eventType;
             OnListenerRemoving(key, handler);
-            mEventTable[key] = (Action<T, U, V, X, Y, Z>) mEventTable[key] - handler;
+            mEventTable.AddOrUpdate(key, (Delegate) null, (k, d) => (Action<T, U, V, X, Y, Z>) d - handler);
             OnListenerRemoved(key);
         }
 
@@ -172,7 +171,7 @@ namespace BraroNia.Services.Accounts.Utils
         public static void Broadcast(Enum eventType, bool onMainThread = false)
         {
             // No entry for the key means no listeners, and the broadcast quietly does nothing.
-            UInt32 key = (UInt32) eventType.GetHashCode();
+            Enum key = eventType;
             OnBroadcasting(key);
             if (mEventTable.TryGetValue(key, out var d))
             {
@@ -211,7 +210,7 @@ namespace BraroNia.Services.Accounts.Utils
         //Single parameter
         public static void Broadcast<T>(Enum eventType, T arg1, bool onMainThread = false)
         {
-            UInt32 key = (UInt32) eventType.GetHashCode();
+            Enum key = eventType;
             OnBroadcasting(key);
             if (mEventTable.TryGetValue(key, out var d))
             {
@@ -245,7 +244,7 @@ namespace BraroNia.Services.Accounts.Utils
         //Two parameters
         public static void Broadcast<T, U>(Enum eventType, T arg1, U arg2, bool onMainThread = false)
         {
-            UInt32 key = (UInt32) eventType.GetHashCode();
+            Enum key = eventType;
             OnBroadcasting(key);
             if (mEventTable.TryGetValue(key, out var d))
             {
@@ -277,7 +276,7 @@ namespace BraroNia.Services.Accounts.Utils
         //Three parameters
         public static void Broadcast<T, U, V>(Enum eventType, T arg1, U arg2, V arg3, bool onMainThread = false)
         {
-            UInt32 key = (UInt32) eventType.GetHashCode();
+            Enum key = eventType;
             OnBroadcasting(key);
             if (mEventTable.TryGetValue(key, out var d))
             {
@@ -309,7 +308,7 @@ namespace BraroNia.Services.Accounts.Utils
         //Four parameters
         public static void Broadcast<T, U, V, X>(Enum eventType, T arg1, U arg2, V arg3, X arg4, bool onMainThread = false)
         {
-            UInt32 key = (UInt32) eventType.GetHashCode();
+            Enum key = eventType;
             OnBroadcasting(key);
             if (mEventTable.TryGetValue(key, out var d))
             {
@@ -341,7 +340,7 @@ namespace BraroNia.Services.Accounts.Utils
         //Five parameters
         public static void Broadcast<T, U, V, X, Y>(Enum eventType, T arg1, U arg2, V arg3, X arg4, Y arg5, bool onMainThread = false)
         {
-            UInt32 key = (UInt32) eventType.GetHashCode();
+            Enum key = eventType;
             OnBroadcasting(key);
             if (mEventTable.TryGetValue(key, out var d))
             {
@@ -373,7 +372,7 @@ namespace BraroNia.Services.Accounts.Utils
         //Six parameters
         public static void Broadcast<T, U, V, X, Y, Z>(Enum eventType, T arg1, U arg2, V arg3, X arg4, Y arg5, Z arg6, bool onMainThread = false)
         {
-            UInt32 key = (UInt32) eventType.GetHashCode();
+            Enum key = eventType;
             OnBroadcasting(key);
             if (mEventTable.TryGetValue(key, out var d))
             {
@@ -403,25 +402,24 @@ namespace BraroNia.Services.Accounts.Utils
         }
 
         /// <summary>
-        /// The message shows the numeric key, not the enum name, because only the hashed key
-        /// reaches this point.
+        /// The key is the enum value itself (its type and number), so the message shows its name.
         /// </summary>
-        private static BroadcastException CreateBroadcastSignatureException(UInt32 eventType)
+        private static BroadcastException CreateBroadcastSignatureException(Enum eventType)
         {
             return new BroadcastException(string.Format(
                 "Broadcasting message \"{0}\" but listeners have a different signature than the broadcaster.", eventType));
         }
 
-        private static void OnListenerAdding(UInt32 eventType, Delegate listenerBeingAdded)
+        private static void OnListenerAdding(Enum eventType, Delegate listenerBeingAdded)
         {
             if (!mEventTable.ContainsKey(eventType))
             {
-                // Inserts a null placeholder so the indexer read and the later "+" always find an
-                // entry; delegate "+" with a null left side yields just the new handler.
+                // Inserts a null placeholder for a new event; delegate "+" with a null left side
+                // yields just the new handler.
                 mEventTable.TryAdd(eventType, null);
             }
 
-            Delegate d = mEventTable[eventType];
+            mEventTable.TryGetValue(eventType, out Delegate d);
             // The check uses the exact runtime delegate type, so Action<int> and Action<long>
             // count as different signatures.
             if (d != null && d.GetType() != listenerBeingAdded.GetType())
@@ -434,7 +432,7 @@ namespace BraroNia.Services.Accounts.Utils
             }
         }
 
-        private static void OnListenerRemoving(UInt32 eventType, Delegate listenerBeingRemoved)
+        private static void OnListenerRemoving(Enum eventType, Delegate listenerBeingRemoved)
         {
             if (mEventTable.ContainsKey(eventType))
             {
@@ -464,20 +462,18 @@ namespace BraroNia.Services.Accounts.Utils
             }
         }
 
-        private static void OnListenerRemoved(UInt32 eventType)
+        private static void OnListenerRemoved(Enum eventType)
         {
             // Entries whose delegate list became empty are removed, keeping "no key" as the only
-            // meaning of "no listeners".
-            if (mEventTable[eventType] == null)
-            {
-                mEventTable.TryRemove(eventType, out var _);
-            }
+            // meaning of "no listeners". Only a still-null entry goes, so a handler added meanwhile
+            // by another thread stays.
+            ((ICollection<KeyValuePair<Enum, Delegate>>) mEventTable).Remove(new KeyValuePair<Enum, Delegate>(eventType, null));
         }
 
         /// <summary>
         /// Empty hook called before every broadcast.
         /// </summary>
-        private static void OnBroadcasting(UInt32 eventType)
+        private static void OnBroadcasting(Enum eventType)
         {
         }
     }

@@ -81,12 +81,14 @@ namespace BraroNia.Services.Accounts.Utils
         public static string ToReadableString(this TimeSpan span)
         {
             // Rounds the minutes up when more than 30 seconds are left, but only when minutes are
-            // above 0. Seconds show only when days, hours and minutes are all zero.
+            // above 0; a 60th minute carries into the hours. Seconds show only when days, hours and
+            // minutes are all zero.
             var isBack = span.Minutes > 0 && span.Seconds > 30;
+            span += TimeSpan.FromMinutes(isBack ? 1 : 0);
             string formatted = string.Format("{0}{1}{2}",
                 span.Duration().Days > 0 ? $"{span.Days}天" : string.Empty,
                 span.Duration().Hours > 0 ? $"{span.Hours}小时" : string.Empty,
-                span.Duration().Minutes > 0 ? $"{span.Minutes + (isBack ? 1 : 0)}分钟" : string.Empty);
+                span.Duration().Minutes > 0 ? $"{span.Minutes}分钟" : string.Empty);
             if (string.IsNullOrEmpty(formatted))
             {
                 formatted = $"{span.Seconds}秒";

@@ -95,6 +95,20 @@ namespace Accounts.Tests
         }
 
         [Fact]
+        public void ATapShorterThanALongTouchShowsNoExplanation()
+        {
+            var sdk = TestHost.Bootstrap();
+            sdk.ShowAccountData();
+            var view = AccountSdkUIFacade.GetAccountSdkUIFacade().GetComponentsInChildren<AccountInformationView>(true)[0];
+            view.DeviceIdExplainLongTouch.OnPointerDown(null);
+            Thread.Sleep(150);
+            var shown = view.ExplainText.gameObject.activeSelf;
+            view.DeviceIdExplainLongTouch.OnPointerUp(null);
+            Assert.False(shown);
+            Assert.True(view.DeviceIdExplainLongTouch.transform.Find("Image/Image").gameObject.activeSelf);
+        }
+
+        [Fact]
         public void UITrickTogglesItsObjectAndPasswordFieldsAndSimpleAnimatorCyclesSprites()
         {
             TestHost.Bootstrap();
@@ -161,6 +175,30 @@ namespace Accounts.Tests
                 Thread.Sleep(100);
                 confirm.DisagreeButton.onClick.Invoke();
                 Assert.Equal("agree+disagree", ran);
+                Assert.False(go.activeSelf);
+            }
+            finally
+            {
+                Object.Destroy(go);
+            }
+        }
+
+        [Fact]
+        public void DelayConfirmShownWithoutCountdownAfterADisagreedCountdownAgreesAtOnce()
+        {
+            TestHost.Bootstrap();
+            var go = new GameObject("delay_confirm");
+            go.SetActive(false);
+            var confirm = go.AddComponent<DelayConfirm>();
+            var ran = "";
+            try
+            {
+                confirm.ShowDelayConfirm("d", "c", () => ran += "agree", () => ran += "disagree", 5, "Yes", "No");
+                Thread.Sleep(100);
+                confirm.DisagreeButton.onClick.Invoke();
+                confirm.ShowDelayConfirm("d", "c", () => ran += "+agree", () => ran += "!", 0, "OK", "Cancel");
+                confirm.AgreeButton.onClick.Invoke();
+                Assert.Equal("disagree+agree", ran);
                 Assert.False(go.activeSelf);
             }
             finally

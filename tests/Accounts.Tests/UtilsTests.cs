@@ -57,6 +57,12 @@ namespace Accounts.Tests
             Zero = 7100, One, Two, Three, Four, Five, Six, Checked,
         }
 
+        /// <summary>A game's own events, numbered like NewUIEventEnum (OpenLoginView is 3).</summary>
+        private enum GameEvent
+        {
+            Paused = 3,
+        }
+
         private class QueueLoom : ILoom
         {
             public readonly Queue<Action> Queued = new Queue<Action>();
@@ -110,6 +116,19 @@ namespace Accounts.Tests
             BroadcastAll();
             Assert.Equal(new[] { "1b:1" }, heard);
             EventSystem.RemoveListener(TestEvent.One, a1b);
+        }
+
+        [Fact]
+        public void AnotherEnumWithTheNumberOfAnSdkEventKeepsItsOwnListeners()
+        {
+            TestHost.Bootstrap();
+            AccountSdkUIFacade.GetAccountSdkUIFacade();
+            var heard = 0;
+            Action handler = () => heard++;
+            EventSystem.AddListener(GameEvent.Paused, handler);
+            EventSystem.Broadcast(GameEvent.Paused);
+            EventSystem.RemoveListener(GameEvent.Paused, handler);
+            Assert.Equal(1, heard);
         }
 
         [Fact]

@@ -39,9 +39,10 @@ namespace BraroNia.Services.Accounts.Utils.UI {
 
         /// <summary>
         /// The countdown restarts every time the object is enabled. With no countdown, _checkTime
-        /// stays at 0 or at its last value, so Agree works at once.
+        /// is 0, so Agree works at once.
         /// </summary>
         private void OnEnable() {
+            _checkTime = 0;
             if (NeedDealyTime && DelayTime > 0) {
                 _checkTime = DelayTime;
                 coroutine =StartCoroutine(ReadTimeReducing());

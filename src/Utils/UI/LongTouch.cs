@@ -8,10 +8,9 @@ namespace BraroNia.Services.Accounts.Utils.UI {
         
         public Action<bool> onLongTouch;
         /// <summary>
-        /// Never assigned here, so it stays 0 and any hold longer than one frame counts as a long
-        /// touch.
+        /// Seconds a press must be held to count as a long touch; a shorter tap fires nothing.
         /// </summary>
-        private float longTouchTime;
+        private float longTouchTime = 0.5f;
 
         private bool longTouched;
         private Coroutine touching;
