@@ -307,9 +307,10 @@ namespace BraroNia.Services.Accounts.Sdk
             var (result, returnMsg) = (false, string.Empty);
 
             var (isEmail, resultReturnMsg) = CheckAccountValid(email, ref returnMsg);
-            // ValidatePassword sets returnMsg through its out parameter, replacing whatever
-            // CheckAccountValid wrote just before.
-            bool legalPassword = Utils.RegexUtil.ValidatePassword(password, out returnMsg);
+            // ValidatePassword's message replaces whatever CheckAccountValid wrote just before only
+            // when the password is invalid, so it is the one shown when both are.
+            bool legalPassword = Utils.RegexUtil.ValidatePassword(password, out var passwordMsg);
+            returnMsg = legalPassword ? returnMsg : passwordMsg;
 
             if (!isEmail || !legalPassword)
             {
@@ -363,7 +364,8 @@ namespace BraroNia.Services.Accounts.Sdk
             var (result, returnMsg) = (false, string.Empty);
 
             var (isEmail, resultReturnMsg) = CheckAccountValid(phoneNumber, ref returnMsg);
-            bool legalPassword = Utils.RegexUtil.ValidatePassword(password, out returnMsg);
+            bool legalPassword = Utils.RegexUtil.ValidatePassword(password, out var passwordMsg);
+            returnMsg = legalPassword ? returnMsg : passwordMsg;
 
             if (!isEmail || !legalPassword)
             {

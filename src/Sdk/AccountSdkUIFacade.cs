@@ -173,9 +173,6 @@ namespace BraroNia.Services.Accounts.Sdk
                 if (AccountStateManager.Instance.OnlyLoginByOAuth())
                 {
                     CloudSaveInfoBtn.gameObject.SetActive(AccountStateManager.Instance.Config.Distro.AdditionalRules?.ShowCloudInfoButton ?? true);
-                    // This unconditional call overrides the config-based visibility set on the
-                    // line above, so the cloud-save button always ends up visible.
-                    CloudSaveInfoBtn.gameObject.SetActive(true);
                     AccountInformationBtn.gameObject.SetActive(true);
                 }
             }
@@ -276,13 +273,11 @@ namespace BraroNia.Services.Accounts.Sdk
         }
 
         /// <summary>
-        /// As in OnLoginResult, the second call overrides the config rule and always shows the
-        /// cloud-save button.
+        /// As in OnLoginResult, the cloud-save button follows the config rule.
         /// </summary>
         public void ShowRightBottom()
         {
             CloudSaveInfoBtn.gameObject.SetActive(AccountStateManager.Instance.Config.Distro.AdditionalRules?.ShowCloudInfoButton ?? true);
-            CloudSaveInfoBtn.gameObject.SetActive(true);
             AccountInformationBtn.gameObject.SetActive(true);
         }
 

@@ -722,14 +722,17 @@ namespace BraroNia.Services.Accounts.Sdk
                         {
                             CommonUiUtil.OpenUlr(EmailUtil.GetEmailMainUrl(newAccount));
                             // This runs when the app regains focus after the browser opens. It
-                            // rebuilds State.User from the update reply and shows the success
-                            // dialog only if that user's e-mail is validated.
+                            // rebuilds State.User from a fresh profile and shows the success
+                            // dialog only if that user's e-mail is the new one and validated.
                             CommonUiUtil.AddFocusCheckAction(async () =>
                             {
+                                var profile = await AccountStateManager.Instance.Client.UserProfile.GetUserProfileAsync(
+                                    new GetUserProfileWhereInput { GrantTypes = AccountStateManager.Instance.Config.GetAllGrantTypeKey() });
                                 AccountStateManager.Instance.State.User =
-                                    BraroNia.Services.Accounts.Sdk.User.From(reply.User, reply.Player);
+                                    BraroNia.Services.Accounts.Sdk.User.From(profile.User, profile.Player);
 
-                                if (AccountStateManager.Instance.State.User.IsEmailValidated)
+                                if (AccountStateManager.Instance.State.User.IsEmailValidated
+                                    && string.Equals(AccountStateManager.Instance.State.User.Email, newAccount, StringComparison.OrdinalIgnoreCase))
                                 {
                                     content = Singleton<Localization>.Instance.GetNetLocalization(
                                         "cloudsave/change_account_success", "账户修改成功");

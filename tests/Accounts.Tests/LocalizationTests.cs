@@ -78,6 +78,8 @@ namespace Accounts.Tests
                 var view = TestHost.View<CloudSaveInfoView>();
                 sdk.SwitchLanguage("French");
                 Assert.Equal("", view.DetailText.text);
+                sdk.SwitchLanguage("Chinese");
+                Assert.Equal("账号与云存档", view.DetailText.text);
 
                 var oauth = new GameConfig { Id = "tests" };
                 oauth.Distro.GrantTypes.Add(new GrantType { Type = "Google" });
@@ -85,6 +87,8 @@ namespace Accounts.Tests
                 sdk.SwitchLanguage("French");
                 Assert.Equal("Compte de canal", view.DetailText.text);
                 sdk.SwitchLanguage("Chinese");
+                Assert.Equal("渠道账号", view.DetailText.text);
+                sdk.ShowAccountData().ShowCloudInfo();
                 Assert.Equal("渠道账号", view.DetailText.text);
 
                 var console = Console.Out;

@@ -82,6 +82,21 @@ namespace Accounts.Tests
         }
 
         [Fact]
+        public void CloudSaveButtonKeepsTheDistroRuleAfterOAuthLoginAndShowRightBottom()
+        {
+            var config = new GameConfig { Id = "tests" };
+            config.Distro.GrantTypes.Add(new GrantType { Type = "Google" });
+            config.Distro.AdditionalRules = new AdditionalRules { ShowCloudInfoButton = false };
+            var sdk = TestHost.Bootstrap(config);
+            var facade = AccountSdkUIFacade.GetAccountSdkUIFacade();
+            CoreKit.Agent.AgentHub.Instance.SignInPlatformUser(UniversalSdkType.Google, "p" + Guid.NewGuid().ToString("N"), "Player");
+            Assert.True(sdk.Login(UniversalSdkType.Google).Timeout(TimeSpan.FromSeconds(15)).ToTask().Result.IsOk());
+            Assert.True(Shown(facade.AccountInformationBtn) && !Shown(facade.CloudSaveInfoBtn));
+            sdk.HideUIRightBottom().ShowUIRightBottom();
+            Assert.True(Shown(facade.AccountInformationBtn) && !Shown(facade.CloudSaveInfoBtn));
+        }
+
+        [Fact]
         public void PasswordWindowGivesOkThroughItsButtonsAndCancelledWhenClosed()
         {
             var sdk = TestHost.Bootstrap();
@@ -160,6 +175,27 @@ namespace Accounts.Tests
             Assert.False(red.activeSelf);
             view.LoginBtn.onClick.Invoke();
             Assert.True(TestHost.WaitUntil(() => AccountStateManager.Instance.HasLoggedIn));
+        }
+
+        [Fact]
+        public void LoginButtonWithNoDistroAsksConsentAsTheViewShowsIt()
+        {
+            var config = TestHost.PasswordConfig();
+            var sdk = TestHost.Bootstrap(config);
+            OpenLoginWindow(sdk);
+            var view = TestHost.View<AccountLoginView>();
+            var position = view.content.GetComponent<RectTransform>();
+            var distro = config.Distro;
+            config.Distro = null;
+            try
+            {
+                view.LoginBtn.onClick.Invoke();
+                Assert.True(TestHost.WaitUntil(() => position.anchoredPosition.x != 0, 1000));
+            }
+            finally
+            {
+                config.Distro = distro;
+            }
         }
 
         [Fact]
@@ -324,6 +360,17 @@ namespace Accounts.Tests
             Assert.False(Shown(view.ChangePhoneBtn) || Shown(view.BindPhoneBtn) || Shown(view.BindGoogleBtn));
             Assert.True(view.PhoneNumberInputField.transform.parent.gameObject.activeSelf);
             Assert.Equal(phone, view.PhoneNumberInputField.text);
+            Func<AccountSdkController.DataType, string, string> fix = (type, value) => type + ":" + value;
+            AccountInformationView.FixDataString += fix;
+            try
+            {
+                sdk.ShowAccountData();
+                Assert.Equal("Phone:" + phone, view.PhoneNumberInputField.text);
+            }
+            finally
+            {
+                AccountInformationView.FixDataString -= fix;
+            }
 
             view.ChangeEmailBtn.onClick.Invoke();
             var change = TestHost.View<ChangeEmailView>();
@@ -335,10 +382,14 @@ namespace Accounts.Tests
             change.ChangeEmailBtn.onClick.Invoke();
             Assert.True(change.PasswordDiffGa.activeSelf && TestHost.HasMessage("两次输入邮箱不一致"));
             change.ConfirmNewEmailInputField.text = email;
-            change.ChangeEmailBtn.onClick.Invoke();
+            Agree(change.ChangeEmailBtn);
             Assert.True(TestHost.WaitUntil(() => !Shown(change)));
             Assert.True(TestHost.Server.FollowLink(TestHost.Server.Outbox.LastLink(email)));
             Assert.Equal(email, TestHost.Server.FindAccount(phone).Email);
+            // Back from the mail reader, the confirmed change is reported.
+            UnityEngine.Application.SetFocus(true);
+            Assert.True(TestHost.WaitUntil(() => TestHost.LatestDialog()?.contentText.text == "账户修改成功"));
+            TestHost.LatestDialog().AgreeBtn.onClick.Invoke();
         }
 
         [Fact]
@@ -401,6 +452,8 @@ namespace Accounts.Tests
             sdk.ShowAccountData();
             Assert.True(Shown(view.ChangePhoneBtn) && !Shown(view.BindPhoneBtn));
             view.ChangePhoneBtn.onClick.Invoke();
+            sdk.ShowAccountData();
+            view.ChangePhoneBtn.onClick.Invoke();
             var verify = TestHost.View<CommonPhoneVerifyView>();
             Assert.True(Shown(verify) && verify.ChangePhoneImageGa.activeSelf);
             var send = verify.transform.Find("Content/SmsContent/SendSmsBtn").GetComponent<Button>();
@@ -418,6 +471,8 @@ namespace Accounts.Tests
             verify.transform.Find("Content/VerifySmsCodeBtn").GetComponent<Button>().onClick.Invoke();
             Assert.True(TestHost.WaitUntil(() => TestHost.HasMessage("账户修改成功")));
             Assert.Equal(id, TestHost.Server.FindAccount(newPhone).Id);
+            Thread.Sleep(500);
+            lock (TestHost.Messages) Assert.Single(TestHost.Messages, m => m.Contains("账户修改成功"));
         }
     }
 }

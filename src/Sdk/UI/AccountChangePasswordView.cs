@@ -161,13 +161,13 @@ namespace BraroNia.Services.Accounts.Sdk.UI
             {
                 return;
             }
-            // HideView clears every field, so the account is read after it already empty; pass a
-            // copy taken earlier if login should be prefilled.
+            // HideView clears every field, so the account is copied before it.
+            var account = AccountInputField.text;
             this.HideView();
             if (AccountStateManager.Instance.State.Status == LoginStatus.UnLogin)
             {
                 // The account is read before HideView clears it.
-                EventSystem.Broadcast<string>(NewUIEventEnum.OpenLoginView, AccountInputField.text);
+                EventSystem.Broadcast<string>(NewUIEventEnum.OpenLoginView, account);
             }
             else
             {

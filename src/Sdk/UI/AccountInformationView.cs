@@ -164,14 +164,14 @@ namespace BraroNia.Services.Accounts.Sdk.UI
                 {
                     EmailInputField.text = state.User.Email ?? "";
                     EmailInputField.transform.parent.gameObject.SetActive(true);
-                    FixData(EmailInputField, state.User.Email);
+                    FixData(EmailInputField, state.User.Email, AccountSdkController.DataType.Email);
                 }
 
                 if (!string.IsNullOrEmpty(state.User.Phone))
                 {
                     PhoneNumberInputField.text = state.User.Phone ?? "";
                     PhoneNumberInputField.transform.parent.gameObject.SetActive(true);
-                    FixData(PhoneNumberInputField, state.User.Phone);
+                    FixData(PhoneNumberInputField, state.User.Phone, AccountSdkController.DataType.Phone);
                     BindPhoneBtn.gameObject.SetActive(false);
                 }
 
@@ -182,14 +182,14 @@ namespace BraroNia.Services.Accounts.Sdk.UI
                 {
                     ChannelName_ChannelUidInputField.text = state.User.Id > 0 ? state.User.Id.ToString() : "";
                     ChannelName_ChannelUidInputField.transform.parent.gameObject.SetActive(true);
-                    FixData(ChannelName_ChannelUidInputField, state.User.AccountName);
+                    FixData(ChannelName_ChannelUidInputField, state.User.AccountName, AccountSdkController.DataType.UUID);
                 }
             }
 
             // The device ID row is always shown, even without a logged-in user.
             DeviceIdInputField.text = state.UniqueId;
             DeviceIdInputField.transform.parent.gameObject.SetActive(true);
-            FixData(DeviceIdInputField, state.UniqueId);
+            FixData(DeviceIdInputField, state.UniqueId, AccountSdkController.DataType.DeviceId);
             if (AccountStateManager.Instance.HasLoggedIn)
             {
                 LogOutBtn.gameObject.SetActive(true);
@@ -303,8 +303,9 @@ namespace BraroNia.Services.Accounts.Sdk.UI
             var guideText = string.Format(Singleton<Localization>.Instance.GetNetLocalization("cloudsave/phone_change_account","手机号更换后，需要用新的手机号登录账号，您现在的手机号是：<color=#ffc952>{0}</color>"), AccountStateManager.Instance.State.User.Phone);
             _commonPhoneVerifyView.SetGuideText(guideText);
 
-            // A new handler is added on every click and never removed, so clicking again makes
-            // earlier handlers run as well on the next result.
+            // Hiding the shared view first drops the handlers of an earlier, unfinished opening,
+            // so only this flow's handler runs on the next result.
+            _commonPhoneVerifyView.HideView();
             _commonPhoneVerifyView.VerifyPhoneResult += async (result, phoneNumber) =>
             {
                 //result为ture 代表点击验证成功按钮
@@ -336,6 +337,7 @@ namespace BraroNia.Services.Accounts.Sdk.UI
             var guideText = string.Format(Singleton<Localization>.Instance.GetNetLocalization("cloudsave/phone_bind_account","手机号绑定后，可以用手机号登录账号，您现在的账号是：<color=#ffc952>{0}</color>"), AccountStateManager.Instance.State.User.Email);
             _commonPhoneVerifyView.SetGuideText(guideText);
 
+            _commonPhoneVerifyView.HideView();
             _commonPhoneVerifyView.VerifyPhoneResult += async (result, phoneNumber) =>
             {
                 //result为ture 代表点击验证成功按钮
@@ -387,14 +389,14 @@ namespace BraroNia.Services.Accounts.Sdk.UI
         }
 
         /// <summary>
-        /// Always passes DataType.DeviceId, whatever field is given. Rich text is turned on so the
+        /// Passes the caller's DataType for the field given. Rich text is turned on so the
         /// returned string can carry markup.
         /// </summary>
-        internal static void FixData(InputField inputField, string value)
+        internal static void FixData(InputField inputField, string value, AccountSdkController.DataType dataType)
         {
             if (FixDataString != null)
             {
-                var result = FixDataString(AccountSdkController.DataType.DeviceId, value);
+                var result = FixDataString(dataType, value);
                 inputField.textComponent.supportRichText = true;
                 if (!string.IsNullOrEmpty(result))
                     inputField.text = result;

@@ -110,6 +110,7 @@ namespace BraroNia.Services.Accounts.Sdk.UI {
             if (AccountStateManager.Instance.OnlyLoginByOAuth()) {
                 if (!AccountStateManager.Instance.HasLoggedIn) {
                     base.HideView();
+                    return;
                 }
             }
 
@@ -179,11 +180,11 @@ namespace BraroNia.Services.Accounts.Sdk.UI {
         }
 
         /// <summary>
-        /// Unlike ShowView, this dereferences Config.Distro directly.
+        /// As in ShowView, a missing config or distro asks for consent.
         /// </summary>
         async void ClickLoginBtn() {
             // 隐私协议需要同意且红框闪烁
-            if (AccountStateManager.Instance.Config.Distro.ShowPrivacyPolicy != PrivacyPolicyKind.NoShow
+            if (AccountStateManager.Instance.Config?.Distro?.ShowPrivacyPolicy != PrivacyPolicyKind.NoShow
                 && !PrivacyPolicyToggle.isOn) {
                 StartCoroutine(TwinkleRedStroke());
                 return;
@@ -197,8 +198,8 @@ namespace BraroNia.Services.Accounts.Sdk.UI {
         }
         void ClickGotoPhoneRegisteViewBtn() {
             // The registration check reads the "Password" grant type, cast to
-            // PasswordAuthGrantType.
-            if (((PasswordAuthGrantType)AccountStateManager.Instance.Config.Distro.GrantTypes.Find(grantType => grantType.Type == "Password")).AllowRegister.Disabled) {
+            // PasswordAuthGrantType; with none, registration counts as disabled.
+            if (((PasswordAuthGrantType)AccountStateManager.Instance.Config.Distro.GrantTypes.Find(grantType => grantType.Type == "Password"))?.AllowRegister.Disabled != false) {
                 // When registration is disabled, a message is shown for 2 and the view stays open.
                 CommonUiUtil.ShowMsg<object>(AccountSdkController.ShowLoadingTransformParent, "注册功能暂时关闭", 2);
                 return;

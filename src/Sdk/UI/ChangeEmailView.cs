@@ -60,6 +60,7 @@ namespace BraroNia.Services.Accounts.Sdk.UI {
             }
             else {
                 EmailInputField.text = AccountStateManager.Instance.State.User.Email;
+                EmailInputField.gameObject.SetActive(true);
             }
             base.ShowView(objects);
         }

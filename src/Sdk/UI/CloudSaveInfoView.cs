@@ -43,7 +43,6 @@ namespace BraroNia.Services.Accounts.Sdk.UI {
             Singleton<Localization>.Instance.OnLocalizeEvent += SolveCnText;
             // 汉化
             CloudSaveUiUtil.AddLocalize(transform.Find("Title/Text").GetComponent<Text>(), "cloudsave/account&cloudsave");
-            CloudSaveUiUtil.AddLocalize(DetailText, "cloudsave/braronia_account_info");
             CloudSaveUiUtil.AddLocalize(CloudSaveInfoBtn.transform.Find("Text").GetComponent<Text>(), "cloudsave/more_cloudsave_info");
 
             base.InitView();

@@ -56,7 +56,7 @@ namespace BraroNia.Services.Accounts.Sdk.UI
 
         public bool ShowPrivacyPolicy => AccountStateManager.Instance.Config.Distro.ShowPrivacyPolicy != PrivacyPolicyKind.Disabled;
 
-        public bool DisabledRegister => AccountStateManager.Instance.Config.Distro.GrantTypes.GetPasswordAuth().AllowRegister.Disabled;
+        public bool DisabledRegister => AccountStateManager.Instance.Config.Distro.GrantTypes.GetPasswordAuth()?.AllowRegister.Disabled != false;
 
         /// <summary>
         /// Finds every child by fixed hierarchy path, so renaming a prefab child breaks this
@@ -323,6 +323,7 @@ namespace BraroNia.Services.Accounts.Sdk.UI
             if (AccountStateManager.Instance.OnlyLoginByOAuth() && !AccountStateManager.Instance.HasLoggedIn)
             {
                 base.HideView();
+                return;
             }
 
             // Every show starts on the login tab with its title, whatever tab was open when the

@@ -323,6 +323,8 @@ namespace BraroNia.Services.Accounts.Sdk.UI
                     yield return new WaitForSeconds(0.03f);
                 }
 
+                TwoStep1Tran.parent.GetComponent<RectTransform>().anchoredPosition = orgpos;
+
                 // Three off/on blinks of 0.2 s each way, 1.2 s in total. Afterwards the red
                 // outline is left matching the toggle, shown only while it is still unchecked.
                 for (var i = 0; i < 3; i++)
