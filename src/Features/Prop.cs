@@ -22,8 +22,8 @@ namespace Features
         }
 
         /// <summary>
-        /// Adds the order to the cached list. Distinct drops an entry equal to one already stored,
-        /// going by Order's own equality.
+        /// Adds the order to the cached list, replacing an entry with the same Id, so an order whose
+        /// fields changed, such as its status, appears once.
         /// </summary>
         private Order UpsertOrderInCache(Order order)
         {
@@ -34,7 +34,7 @@ namespace Features
 
             Debug.Log("UpsertOrderInCache.GetOriginOrders: " + order.Id);
 
-            var newOrders = orders.Concat(new[] { order }).Distinct().ToList();
+            var newOrders = orders.Where(o => o.Id != order.Id).Concat(new[] { order }).ToList();
 
             StateManager.Cache.SaveObject(CacheTag, newOrders);
 

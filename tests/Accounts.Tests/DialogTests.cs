@@ -176,29 +176,14 @@ namespace Accounts.Tests
                 confirm.DisagreeButton.onClick.Invoke();
                 Assert.Equal("agree+disagree", ran);
                 Assert.False(go.activeSelf);
-            }
-            finally
-            {
-                Object.Destroy(go);
-            }
-        }
 
-        [Fact]
-        public void DelayConfirmShownWithoutCountdownAfterADisagreedCountdownAgreesAtOnce()
-        {
-            TestHost.Bootstrap();
-            var go = new GameObject("delay_confirm");
-            go.SetActive(false);
-            var confirm = go.AddComponent<DelayConfirm>();
-            var ran = "";
-            try
-            {
-                confirm.ShowDelayConfirm("d", "c", () => ran += "agree", () => ran += "disagree", 5, "Yes", "No");
+                // Disagreed mid-countdown, then shown with no countdown: Agree works at once.
+                confirm.ShowDelayConfirm("d", "c", () => ran += "!", () => ran += "+disagree", 5, "Yes", "No");
                 Thread.Sleep(100);
                 confirm.DisagreeButton.onClick.Invoke();
                 confirm.ShowDelayConfirm("d", "c", () => ran += "+agree", () => ran += "!", 0, "OK", "Cancel");
                 confirm.AgreeButton.onClick.Invoke();
-                Assert.Equal("disagree+agree", ran);
+                Assert.Equal("agree+disagree+disagree+agree", ran);
                 Assert.False(go.activeSelf);
             }
             finally
