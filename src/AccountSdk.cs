@@ -232,12 +232,12 @@ namespace BraroNia.Services.Accounts
         /// <param name="type"></param>
         /// <param name="extra"></param>
         /// <returns></returns>
-        public IObservable<IResult<SdkState, Failure<BindErrorKind>>> Bind(UniversalSdkType type = 0, string extra = "")
+        public IObservable<IResult<SdkState, Failure<BindErrorKind>>> Bind(UniversalSdkType type = UniversalSdkType.Unknown, string extra = "")
         {
-            if (type == 0)
+            if (type == UniversalSdkType.Unknown)
             {
                 type = StateManager.Config.GetDefaultGrantTypeKey();
-                if (type == 0)
+                if (type == UniversalSdkType.Unknown)
                 {
                     throw new Exception("invalid grantType config");
                 }
@@ -389,7 +389,7 @@ namespace BraroNia.Services.Accounts
         /// </summary>
         /// <param name="type"></param>
         /// <returns></returns>
-        public IObservable<IResult<UserAuthService.InspectResult, Failure<UserAuthService.InspectErrorKind>>> Inspect(UniversalSdkType type = 0)
+        public IObservable<IResult<UserAuthService.InspectResult, Failure<UserAuthService.InspectErrorKind>>> Inspect(UniversalSdkType type = UniversalSdkType.Unknown)
         {
             if (type != UniversalSdkType.SdkTypeApple && type != UniversalSdkType.SdkTypeGpgs)
             {
@@ -560,7 +560,7 @@ namespace BraroNia.Services.Accounts
             var type = options.Type ?? StateManager.Config.GetDefaultGrantTypeKey();
             var autoRenew = options.AutoRenew ?? true;
             var extra = options.Extra ?? "";
-            if (type == 0)
+            if (type == UniversalSdkType.Unknown)
             {
                 throw new Exception("invalid grantType config");
             }
@@ -677,7 +677,7 @@ namespace BraroNia.Services.Accounts
                         // inside this pipeline.
                         AccountStateManager.Instance.Events.OnLoginResultAction(Result<AccountSuccessResult, Failure<AccountFailResult>>.Err(new Failure<AccountFailResult>()
                         {
-                            Error = new AccountFailResult(type, false, LoginErrorCode.NativeClientError.GetHashCode(), string.Empty, Int32.Parse(result.Error.errorCode), result.Error.message),
+                            Error = new AccountFailResult(type, false, (int)LoginErrorCode.NativeClientError, string.Empty, Int32.Parse(result.Error.errorCode), result.Error.message),
                         }));
                         return Observable.Return<IResult<SdkState, Failure<LoginErrorCode>>>(
                             Result<SdkState, Failure<LoginErrorCode>>.Err(new Failure<LoginErrorCode>()
@@ -724,7 +724,7 @@ namespace BraroNia.Services.Accounts
                                     new Failure<AccountFailResult>()
                                     {
                                         Error = new AccountFailResult(type, false,
-                                            LoginErrorCode.Unauthenticated.GetHashCode(), "unknown exception"),
+                                            (int)LoginErrorCode.Unauthenticated, "unknown exception"),
                                         Exception = loginResult.Error.Exception,
                                     }));
                         });

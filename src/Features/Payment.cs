@@ -331,13 +331,13 @@ namespace BraroNia.Services.Accounts.Features
                     .Select(reply => Result<Order, Failure<PurchaseErrorKind>>.Ok(reply.Order))
                     .Catch((ApiException<ErrorResponse> ex) =>
                     {
-                        // The backend error codes 1 and 2 map to specific kinds, and every other
-                        // code is reported as UnKnowError.
-                        switch (ex.Result.Error)
+                        // The backend error codes InvalidArguments and NotFound map to specific
+                        // kinds, and every other code is reported as UnKnowError.
+                        switch ((PayErrorCode)ex.Result.Error)
                         {
-                            case 1:
+                            case PayErrorCode.InvalidArguments:
                                 return ex.ToObservablePurchaseErr(PurchaseErrorKind.InvalidArguments);
-                            case 2:
+                            case PayErrorCode.NotFound:
                                 return ex.ToObservablePurchaseErr(PurchaseErrorKind.SkuNotFound);
                         }
 
@@ -692,22 +692,22 @@ namespace BraroNia.Services.Accounts.Features
             return reply
                 .Catch((ApiException<ErrorResponse> e) =>
                 {
-                    switch (e.Result.Error)
+                    switch ((PayErrorCode)e.Result.Error)
                     {
-                        case 1:
+                        case PayErrorCode.InvalidArguments:
                             return e.ToObservableClaimOrderErr(ClaimOrderErrorKind.InvalidArguments);
-                        case 3:
+                        case PayErrorCode.OrderAlreadyClaimed:
                             return e.ToObservableClaimOrderErr(ClaimOrderErrorKind.OrderAlreadyClaimed);
-                        case 2:
+                        case PayErrorCode.NotFound:
                             return e.ToObservableClaimOrderErr(ClaimOrderErrorKind.OrderNotFound);
-                        // The codes 20002 and 20003 both mean the order is not claimable yet,
-                        // which Purchase treats as retryable. The code 20001 marks the order as
+                        // OrderNotPaid and OrderNotClaimable both mean the order is not claimable
+                        // yet, which Purchase treats as retryable. OrderClosed marks the order as
                         // closed.
-                        case 20002:
+                        case PayErrorCode.OrderNotPaid:
                             return e.ToObservableClaimOrderErr(ClaimOrderErrorKind.OrderNotClaimable);
-                        case 20003:
+                        case PayErrorCode.OrderNotClaimable:
                             return e.ToObservableClaimOrderErr(ClaimOrderErrorKind.OrderNotClaimable);
-                        case 20001:
+                        case PayErrorCode.OrderClosed:
                             return e.ToObservableClaimOrderErr(ClaimOrderErrorKind.OrderClosed);
                         default:
                             return e.ToObservableClaimOrderErr(ClaimOrderErrorKind.UnknownError);
@@ -725,8 +725,8 @@ namespace BraroNia.Services.Accounts.Features
         public async Task<IResult<List<Order>, Failure<ClaimOrderErrorKind>>> ClaimUnShippedOrders()
         {
             // Claims every unshipped order on the server in one call and caches each returned
-            // order. Only the error codes 1 and 3 are mapped; anything else is logged and reported
-            // as UnknownError.
+            // order. Only InvalidArguments and OrderAlreadyClaimed are mapped; anything else is
+            // logged and reported as UnknownError.
             var reply = await Result.FromHttpRequest<ListOrderReply, Exception>(Client.ClaimUnshippedOrdersAsync());
 
             if (reply.IsOk())
@@ -738,13 +738,13 @@ namespace BraroNia.Services.Accounts.Features
 
             if (reply.Error is ApiException<ErrorResponse> e)
             {
-                switch (e.Result.Error)
+                switch ((PayErrorCode)e.Result.Error)
                 {
-                    case 1:
+                    case PayErrorCode.InvalidArguments:
                         return Result<List<Order>, Failure<ClaimOrderErrorKind>>.Err(
                             new Failure<ClaimOrderErrorKind>
                                 {Error = ClaimOrderErrorKind.InvalidArguments, Exception = e});
-                    case 3:
+                    case PayErrorCode.OrderAlreadyClaimed:
                         return Result<List<Order>, Failure<ClaimOrderErrorKind>>.Err(
                             new Failure<ClaimOrderErrorKind>
                                 {Error = ClaimOrderErrorKind.OrderAlreadyClaimed, Exception = e});

@@ -178,9 +178,9 @@ namespace BraroNia.Services.Accounts.Sdk
                 .Timeout(TimeSpan.FromSeconds(10))
                 .Catch((BraroNia.Services.UserAuthService.ApiException<BraroNia.Services.UserAuthService.ErrorResponse> ex) =>
                 {
-                    // Error code 10004 marks the user as banned; the login status is left
+                    // PlayerHasBeenBanned marks the user as banned; the login status is left
                     // unchanged.
-                    if (ex.Result.Error == 10004)
+                    if (ex.Result.Error == (int)GenericErrCode.PlayerHasBeenBanned)
                     {
                         State.User.Banned = true;
                     }

@@ -22,11 +22,11 @@ namespace BraroNia.Services.Accounts.Sdk
         public object ShowLoadingCloudSaveParent { get; set; }
         public PasswordAuthService()
         {
-            FrequentCheckUtil.FreshFreezeTime("RegisteTag", 5f, 0.1f, 5000, 2, 6);
-            FrequentCheckUtil.FreshFreezeTime("LoginTag", 5f, 0.1f, 5000, 2, 6);
-            FrequentCheckUtil.FreshFreezeTime("ClickForgetPasswordTag", 5f, 0.1f, 5000, 2, 6);
-            FrequentCheckUtil.FreshFreezeTime("SendSmsCodeTag", 60f, 0f, 60000, 1, 6);
-            FrequentCheckUtil.FreshFreezeTime("VerifySMSCodeTag", 5f, 0.1f, 5000, 2, 6);
+            FrequentCheckUtil.FreshFreezeTime(AccountSdkController.REGISTETAG, 5f, 0.1f, 5000, 2, 6);
+            FrequentCheckUtil.FreshFreezeTime(AccountSdkController.LOGINTAG, 5f, 0.1f, 5000, 2, 6);
+            FrequentCheckUtil.FreshFreezeTime(AccountSdkController.CLICKFORGETPASSWORDTAG, 5f, 0.1f, 5000, 2, 6);
+            FrequentCheckUtil.FreshFreezeTime(AccountSdkController.SENDSMSCODETAG, 60f, 0f, 60000, 1, 6);
+            FrequentCheckUtil.FreshFreezeTime(AccountSdkController.VERIFYSMSCODETAG, 5f, 0.1f, 5000, 2, 6);
         }
         /// <summary>
         /// Logs in with an account name and password, returning a success flag and a localized

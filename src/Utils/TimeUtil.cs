@@ -39,7 +39,7 @@ namespace BraroNia.Services.Accounts.Utils
         {
             var now19700101 = TimeZoneInfo.ConvertTime(_19700101, TimeZoneInfo.Local);
             var subtractDateTimeResult = dateTime - now19700101;
-            return subtractDateTimeResult.Ticks / 10000000;
+            return subtractDateTimeResult.Ticks / TimeSpan.TicksPerSecond;
         }
 
         /// <summary>

@@ -75,7 +75,7 @@ namespace BraroNia.Services.Accounts.Sdk.UI
             this.ConfirmPasswordDiffGa.gameObject.SetActive(false);
             // Resumes a send-SMS cooldown still running from before, so reopening the screen does
             // not allow an early resend.
-            var wait = FrequentCheckUtil.GetUnFreezeTime("SendSmsCodeTag");
+            var wait = FrequentCheckUtil.GetUnFreezeTime(AccountSdkController.SENDSMSCODETAG);
             if (wait.isFrequent && SendSmsBtn.interactable)
             {
                 var remainsTime = wait.unFreezeTime - DateTime.Now;

@@ -59,7 +59,7 @@ namespace BraroNia.Services.Accounts.Sdk.UI
             CommonUiUtil.WaitSmsTextAction += ShowSmsIntervalText;
             // Resumes a countdown left from an earlier opening: if the send tag is still frozen,
             // the button shows the remaining seconds rather than starting enabled.
-            var (isFreezed, unFreezeTime) = FrequentCheckUtil.GetUnFreezeTime("SendSmsCodeTag");
+            var (isFreezed, unFreezeTime) = FrequentCheckUtil.GetUnFreezeTime(AccountSdkController.SENDSMSCODETAG);
             if (isFreezed)
             {
                 if (SendSmsBtn.interactable)

@@ -141,7 +141,7 @@ namespace BraroNia.Services.Accounts.Sdk.UI
             // Restores a running resend countdown when the view is rebuilt. It applies only if the
             // "SendSmsCodeTag" freeze is active, the button is still interactable and time
             // remains. For example, an unfreeze 42.5 s from now resumes at 42.5.
-            var result = FrequentCheckUtil.GetUnFreezeTime("SendSmsCodeTag");
+            var result = FrequentCheckUtil.GetUnFreezeTime(AccountSdkController.SENDSMSCODETAG);
             if (result.Item1 && TwoStep1SendSmsBtn.interactable)
             {
                 var dt = result.Item2 - DateTime.Now;
