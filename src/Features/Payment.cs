@@ -129,11 +129,8 @@ namespace BraroNia.Services.Accounts.Features
                         {
                             try
                             {
-                                var option = new
-                                {
-                                    ProductId = JsonConvert.DeserializeObject<GenericItemConfig>(sku.Item_config)
-                                        ?.ProductId
-                                };
+                                var productId = JsonConvert.DeserializeObject<GenericItemConfig>(sku.Item_config)
+                                    ?.ProductId;
 
                                 var consumeType = sku.Type == SKUType.Consumable
                                     ? BasePayAgent.ConsumeType.ConsumableProduct
@@ -142,10 +139,10 @@ namespace BraroNia.Services.Accounts.Features
                                         : BasePayAgent.ConsumeType.NotConsumableProduct;
 
 
-                                UnityEngine.Debug.Log($"sku:{sku.Id} productId:{option.ProductId} consumeType:{consumeType}");
+                                UnityEngine.Debug.Log($"sku:{sku.Id} productId:{productId} consumeType:{consumeType}");
                                 return new BasePayAgent.ProductRequestInfo
                                 {
-                                    id = option.ProductId,
+                                    id = productId,
                                     consumeType = consumeType
                                 };
                             }
@@ -420,7 +417,7 @@ namespace BraroNia.Services.Accounts.Features
                 // callPay is not missed.
                 agent.callPay(
                     order.Id.ToString(),
-                    option.ProductId.ToString(),
+                    option.ProductId,
                     order.Sku_name,
                     order.Charged,
                     order.Extra
@@ -649,14 +646,12 @@ namespace BraroNia.Services.Accounts.Features
         // QueryOrder
         public IObservable<IResult<Order, Failure<QueryOrderErrorKind>>> QueryOrder(long orderId)
         {
-            var reply = Client.QueryOrderAsync(new QueryOrderRequest
+            return Client.QueryOrderAsync(new QueryOrderRequest
                 {
                     Order_id = orderId
                 })
                 .ToObservable()
-                .ObserveOnMainThread();
-
-            return reply
+                .ObserveOnMainThread()
                 .Select(reply => Result<Order, Failure<QueryOrderErrorKind>>.Ok(reply.Order))
                 .Catch((Exception ex) => Observable.Return(Result<Order, Failure<QueryOrderErrorKind>>.Err(
                     new Failure<QueryOrderErrorKind>

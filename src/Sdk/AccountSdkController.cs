@@ -220,7 +220,6 @@ namespace BraroNia.Services.Accounts.Sdk
             if (confirmPassword != password)
             {
                 var msg = Singleton<Localization>.Instance.GetNetLocalization("cloudsave/different_password", "两次输入密码不一致，请检查密码");
-                var result =  ((false, msg));
 
                 CloudSaveUiUtil.OnPasswordDiffAction();
 
@@ -231,7 +230,7 @@ namespace BraroNia.Services.Accounts.Sdk
                     Error = new AccountFailResult(accountType, "PasswordDifferent")
                 }));
 
-                return result;
+                return (false, msg);
             }
 
             (bool canClick, float waitTime) = FrequentCheckUtil.CheckFrequent(REGISTETAG);
@@ -942,10 +941,7 @@ namespace BraroNia.Services.Accounts.Sdk
             CommonUiUtil.ShowDialogWindow(ShowLoadingCloudSaveParent, $"{Singleton<Localization>.Instance.GetNetLocalization("cloudsave/confirm_phone_number", "确认手机号码")}", string.Format(Singleton<Localization>.Instance.GetNetLocalization("cloudsave/goto_send_smdcode", "我们将发送验证码短信到这个号码 +86 {0}"), phoneNumber), onConfirm, onCancle, CommonUiUtil.DialogOption.Both);
             // The await only finishes once the dialog calls onConfirm or onCancle. Each completes
             // tcs through TrySetResult, so a second completion is ignored and never throws.
-            var expResult1 = await tcs.Task;
-
-
-            (result, returnMsg) = expResult1;
+            (result, returnMsg) = await tcs.Task;
 
             // expResult is filled only if the agent's exception callback ran inside onConfirm.
             // Otherwise it keeps its default (false, null), and the dialog result is used.
@@ -1033,7 +1029,7 @@ namespace BraroNia.Services.Accounts.Sdk
             {
                 Singleton<LogHelper>.Instance.LogError("异常没有捕捉到");
             }
-            return Singleton<Localization>.Instance.GetNetLocalization("cloudsave/server_error", $"无法连接到服务器，请稍后重试");
+            return Singleton<Localization>.Instance.GetNetLocalization("cloudsave/server_error", "无法连接到服务器，请稍后重试");
         };
 
         /// <summary>

@@ -116,7 +116,7 @@ namespace BraroNia.Services.Accounts.Sdk
             return new Session
             {
                 Token = sessionInfo.Token,
-                Expire = DateTimeOffset.FromUnixTimeMilliseconds((long) sessionInfo.Expire).DateTime
+                Expire = DateTimeOffset.FromUnixTimeMilliseconds(sessionInfo.Expire).DateTime
             };
         }
     }

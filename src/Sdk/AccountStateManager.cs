@@ -98,13 +98,12 @@ namespace BraroNia.Services.Accounts.Sdk
             State.Session = Session.From(reply.Session);
             State.Session.LoginBy = grantInfo.LoginBy;
             Core.Context.Token = State.Session.Token;
-            var t = State;
             // The cached copy is written last, so a failure during the steps above leaves the
             // earlier cache in place.
             Cache.SaveSdkStateCache(new SdkStateCache
             {
-                User = t.User,
-                Session = t.Session
+                User = State.User,
+                Session = State.Session
             });
         }
 

@@ -623,8 +623,7 @@ namespace BraroNia.Services.Accounts.Sdk
                 tip = Singleton<Localization>.Instance.GetNetLocalization("cloudsave/msg", "通知");
                 var tip2 = Singleton<Localization>.Instance.GetNetLocalization("cloudsave/change_password_success",
                     "密码修改成功");
-                Action cb = null;
-                CommonUiUtil.ShowDialogWindow<object>( this.ShowLoadingCloudSaveParent, tip, tip2, cb, null,
+                CommonUiUtil.ShowDialogWindow<object>( this.ShowLoadingCloudSaveParent, tip, tip2, null, null,
                     CommonUiUtil.DialogOption.OnlyAgreeBtn);
                 return (true, tip2);
             }).Catch((ApiException<ErrorResponse> ex) => {
@@ -703,14 +702,13 @@ namespace BraroNia.Services.Accounts.Sdk
                 {
                     // For phone changes, confirming the dialog logs out so the next login uses the
                     // new number.
-                    Action resultCallback = () =>
+                    Action confirmAction = () =>
                     {
                         Logout();
                     };
 
                     var title = Singleton<Localization>.Instance.GetNetLocalization("cloudsave/msg", "通知");
                     var content = Singleton<Localization>.Instance.GetNetLocalization("cloudsave/change_account_success", "账户修改成功");
-                    var confirmAction = resultCallback;
                     // For e-mail changes, the change must be confirmed by mail. The first dialog
                     // opens the mailbox, and success is reported later.
                     if (accountType == UniversalSdkType.Email)

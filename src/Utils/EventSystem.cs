@@ -45,135 +45,120 @@ namespace BraroNia.Services.Accounts.Utils
         {
             // OnListenerAdding must run first: it rejects a handler whose delegate type differs
             // from the stored one.
-            Enum key = eventType;
-            OnListenerAdding(key, handler);
+            OnListenerAdding(eventType, handler);
             // AddOrUpdate reads, combines and writes as one step, so two threads adding to one key
             // at once keep both handlers.
-            mEventTable.AddOrUpdate(key, handler, (k, d) => (Action) d + handler);
+            mEventTable.AddOrUpdate(eventType, handler, (k, d) => (Action) d + handler);
         }
 
         //Single parameter
         public static void AddListener<T>(Enum eventType, Action<T> handler)
         {
-            Enum key = eventType;
-            OnListenerAdding(key, handler);
-            mEventTable.AddOrUpdate(key, handler, (k, d) => (Action<T>) d + handler);
+            OnListenerAdding(eventType, handler);
+            mEventTable.AddOrUpdate(eventType, handler, (k, d) => (Action<T>) d + handler);
         }
 
         //Two parameters
         public static void AddListener<T, U>(Enum eventType, Action<T, U> handler)
         {
-            Enum key = eventType;
-            OnListenerAdding(key, handler);
-            mEventTable.AddOrUpdate(key, handler, (k, d) => (Action<T, U>) d + handler);
+            OnListenerAdding(eventType, handler);
+            mEventTable.AddOrUpdate(eventType, handler, (k, d) => (Action<T, U>) d + handler);
         }
 
         //Three parameters
         public static void AddListener<T, U, V>(Enum eventType, Action<T, U, V> handler)
         {
-            Enum key = eventType;
-            OnListenerAdding(key, handler);
-            mEventTable.AddOrUpdate(key, handler, (k, d) => (Action<T, U, V>) d + handler);
+            OnListenerAdding(eventType, handler);
+            mEventTable.AddOrUpdate(eventType, handler, (k, d) => (Action<T, U, V>) d + handler);
         }
 
         //Four parameters
         public static void AddListener<T, U, V, X>(Enum eventType, Action<T, U, V, X> handler)
         {
-            Enum key = eventType;
-            OnListenerAdding(key, handler);
-            mEventTable.AddOrUpdate(key, handler, (k, d) => (Action<T, U, V, X>) d + handler);
+            OnListenerAdding(eventType, handler);
+            mEventTable.AddOrUpdate(eventType, handler, (k, d) => (Action<T, U, V, X>) d + handler);
         }
 
         //Five parameters
         public static void AddListener<T, U, V, X, Y>(Enum eventType, Action<T, U, V, X, Y> handler)
         {
-            Enum key = eventType;
-            OnListenerAdding(key, handler);
-            mEventTable.AddOrUpdate(key, handler, (k, d) => (Action<T, U, V, X, Y>) d + handler);
+            OnListenerAdding(eventType, handler);
+            mEventTable.AddOrUpdate(eventType, handler, (k, d) => (Action<T, U, V, X, Y>) d + handler);
         }
 
         //Six parameters
         public static void AddListener<T, U, V, X, Y, Z>(Enum eventType, Action<T, U, V, X, Y, Z> handler)
         {
-            Enum key = eventType;
-            OnListenerAdding(key, handler);
-            mEventTable.AddOrUpdate(key, handler, (k, d) => (Action<T, U, V, X, Y, Z>) d + handler);
+            OnListenerAdding(eventType, handler);
+            mEventTable.AddOrUpdate(eventType, handler, (k, d) => (Action<T, U, V, X, Y, Z>) d + handler);
         }
 
         //No parameters
         public static void RemoveListener(Enum eventType, Action handler)
         {
-            Enum key = eventType;
             // OnListenerRemoving throws if the key is unknown, its entry is null, or the handler
             // type differs, so a remove is only valid after a matching add.
-            OnListenerRemoving(key, handler);
-            mEventTable.AddOrUpdate(key, (Delegate) null, (k, d) => (Action) d - handler);
+            OnListenerRemoving(eventType, handler);
+            mEventTable.AddOrUpdate(eventType, (Delegate) null, (k, d) => (Action) d - handler);
             // Removing the last handler leaves null, and OnListenerRemoved then drops the key so a
             // later add starts from a fresh entry.
-            OnListenerRemoved(key);
+            OnListenerRemoved(eventType);
         }
 
         //Single parameter
         public static void RemoveListener<T>(Enum eventType, Action<T> handler)
         {
-            Enum key = eventType;
-            OnListenerRemoving(key, handler);
-            mEventTable.AddOrUpdate(key, (Delegate) null, (k, d) => (Action<T>) d - handler);
-            OnListenerRemoved(key);
+            OnListenerRemoving(eventType, handler);
+            mEventTable.AddOrUpdate(eventType, (Delegate) null, (k, d) => (Action<T>) d - handler);
+            OnListenerRemoved(eventType);
         }
 
         //Two parameters
         public static void RemoveListener<T, U>(Enum eventType, Action<T, U> handler)
         {
-            Enum key = eventType;
-            OnListenerRemoving(key, handler);
-            mEventTable.AddOrUpdate(key, (Delegate) null, (k, d) => (Action<T, U>) d - handler);
-            OnListenerRemoved(key);
+            OnListenerRemoving(eventType, handler);
+            mEventTable.AddOrUpdate(eventType, (Delegate) null, (k, d) => (Action<T, U>) d - handler);
+            OnListenerRemoved(eventType);
         }
 
         //Three parameters
         public static void RemoveListener<T, U, V>(Enum eventType, Action<T, U, V> handler)
         {
-            Enum key = eventType;
-            OnListenerRemoving(key, handler);
-            mEventTable.AddOrUpdate(key, (Delegate) null, (k, d) => (Action<T, U, V>) d - handler);
-            OnListenerRemoved(key);
+            OnListenerRemoving(eventType, handler);
+            mEventTable.AddOrUpdate(eventType, (Delegate) null, (k, d) => (Action<T, U, V>) d - handler);
+            OnListenerRemoved(eventType);
         }
 
         //Four parameters
         public static void RemoveListener<T, U, V, X>(Enum eventType, Action<T, U, V, X> handler)
         {
-            Enum key = eventType;
-            OnListenerRemoving(key, handler);
-            mEventTable.AddOrUpdate(key, (Delegate) null, (k, d) => (Action<T, U, V, X>) d - handler);
-            OnListenerRemoved(key);
+            OnListenerRemoving(eventType, handler);
+            mEventTable.AddOrUpdate(eventType, (Delegate) null, (k, d) => (Action<T, U, V, X>) d - handler);
+            OnListenerRemoved(eventType);
         }
 
         //Five parameters
         public static void RemoveListener<T, U, V, X, Y>(Enum eventType, Action<T, U, V, X, Y> handler)
         {
-            Enum key = eventType;
-            OnListenerRemoving(key, handler);
-            mEventTable.AddOrUpdate(key, (Delegate) null, (k, d) => (Action<T, U, V, X, Y>) d - handler);
-            OnListenerRemoved(key);
+            OnListenerRemoving(eventType, handler);
+            mEventTable.AddOrUpdate(eventType, (Delegate) null, (k, d) => (Action<T, U, V, X, Y>) d - handler);
+            OnListenerRemoved(eventType);
         }
 
         //Six parameters
         public static void RemoveListener<T, U, V, X, Y, Z>(Enum eventType, Action<T, U, V, X, Y, Z> handler)
         {
-            Enum key = eventType;
-            OnListenerRemoving(key, handler);
-            mEventTable.AddOrUpdate(key, (Delegate) null, (k, d) => (Action<T, U, V, X, Y, Z>) d - handler);
-            OnListenerRemoved(key);
+            OnListenerRemoving(eventType, handler);
+            mEventTable.AddOrUpdate(eventType, (Delegate) null, (k, d) => (Action<T, U, V, X, Y, Z>) d - handler);
+            OnListenerRemoved(eventType);
         }
 
         //No parameters
         public static void Broadcast(Enum eventType, bool onMainThread = false)
         {
             // No entry for the key means no listeners, and the broadcast quietly does nothing.
-            Enum key = eventType;
-            OnBroadcasting(key);
-            if (mEventTable.TryGetValue(key, out var d))
+            OnBroadcasting(eventType);
+            if (mEventTable.TryGetValue(eventType, out var d))
             {
                 // A stored delegate of any other Action shape means the caller's argument types
                 // differ from the listeners', which is reported as a BroadcastException.
@@ -202,7 +187,7 @@ namespace BraroNia.Services.Accounts.Utils
                 }
                 else
                 {
-                    throw CreateBroadcastSignatureException(key);
+                    throw CreateBroadcastSignatureException(eventType);
                 }
             }
         }
@@ -210,9 +195,8 @@ namespace BraroNia.Services.Accounts.Utils
         //Single parameter
         public static void Broadcast<T>(Enum eventType, T arg1, bool onMainThread = false)
         {
-            Enum key = eventType;
-            OnBroadcasting(key);
-            if (mEventTable.TryGetValue(key, out var d))
+            OnBroadcasting(eventType);
+            if (mEventTable.TryGetValue(eventType, out var d))
             {
                 if (d is Action<T> callback)
                 {
@@ -236,7 +220,7 @@ namespace BraroNia.Services.Accounts.Utils
                 }
                 else
                 {
-                    throw CreateBroadcastSignatureException(key);
+                    throw CreateBroadcastSignatureException(eventType);
                 }
             }
         }
@@ -244,9 +228,8 @@ namespace BraroNia.Services.Accounts.Utils
         //Two parameters
         public static void Broadcast<T, U>(Enum eventType, T arg1, U arg2, bool onMainThread = false)
         {
-            Enum key = eventType;
-            OnBroadcasting(key);
-            if (mEventTable.TryGetValue(key, out var d))
+            OnBroadcasting(eventType);
+            if (mEventTable.TryGetValue(eventType, out var d))
             {
                 if (d is Action<T, U> callback)
                 {
@@ -268,7 +251,7 @@ namespace BraroNia.Services.Accounts.Utils
                 }
                 else
                 {
-                    throw CreateBroadcastSignatureException(key);
+                    throw CreateBroadcastSignatureException(eventType);
                 }
             }
         }
@@ -276,9 +259,8 @@ namespace BraroNia.Services.Accounts.Utils
         //Three parameters
         public static void Broadcast<T, U, V>(Enum eventType, T arg1, U arg2, V arg3, bool onMainThread = false)
         {
-            Enum key = eventType;
-            OnBroadcasting(key);
-            if (mEventTable.TryGetValue(key, out var d))
+            OnBroadcasting(eventType);
+            if (mEventTable.TryGetValue(eventType, out var d))
             {
                 if (d is Action<T, U, V> callback)
                 {
@@ -300,7 +282,7 @@ namespace BraroNia.Services.Accounts.Utils
                 }
                 else
                 {
-                    throw CreateBroadcastSignatureException(key);
+                    throw CreateBroadcastSignatureException(eventType);
                 }
             }
         }
@@ -308,9 +290,8 @@ namespace BraroNia.Services.Accounts.Utils
         //Four parameters
         public static void Broadcast<T, U, V, X>(Enum eventType, T arg1, U arg2, V arg3, X arg4, bool onMainThread = false)
         {
-            Enum key = eventType;
-            OnBroadcasting(key);
-            if (mEventTable.TryGetValue(key, out var d))
+            OnBroadcasting(eventType);
+            if (mEventTable.TryGetValue(eventType, out var d))
             {
                 if (d is Action<T, U, V, X> callback)
                 {
@@ -332,7 +313,7 @@ namespace BraroNia.Services.Accounts.Utils
                 }
                 else
                 {
-                    throw CreateBroadcastSignatureException(key);
+                    throw CreateBroadcastSignatureException(eventType);
                 }
             }
         }
@@ -340,9 +321,8 @@ namespace BraroNia.Services.Accounts.Utils
         //Five parameters
         public static void Broadcast<T, U, V, X, Y>(Enum eventType, T arg1, U arg2, V arg3, X arg4, Y arg5, bool onMainThread = false)
         {
-            Enum key = eventType;
-            OnBroadcasting(key);
-            if (mEventTable.TryGetValue(key, out var d))
+            OnBroadcasting(eventType);
+            if (mEventTable.TryGetValue(eventType, out var d))
             {
                 if (d is Action<T, U, V, X, Y> callback)
                 {
@@ -364,7 +344,7 @@ namespace BraroNia.Services.Accounts.Utils
                 }
                 else
                 {
-                    throw CreateBroadcastSignatureException(key);
+                    throw CreateBroadcastSignatureException(eventType);
                 }
             }
         }
@@ -372,9 +352,8 @@ namespace BraroNia.Services.Accounts.Utils
         //Six parameters
         public static void Broadcast<T, U, V, X, Y, Z>(Enum eventType, T arg1, U arg2, V arg3, X arg4, Y arg5, Z arg6, bool onMainThread = false)
         {
-            Enum key = eventType;
-            OnBroadcasting(key);
-            if (mEventTable.TryGetValue(key, out var d))
+            OnBroadcasting(eventType);
+            if (mEventTable.TryGetValue(eventType, out var d))
             {
                 if (d is Action<T, U, V, X, Y, Z> callback)
                 {
@@ -396,7 +375,7 @@ namespace BraroNia.Services.Accounts.Utils
                 }
                 else
                 {
-                    throw CreateBroadcastSignatureException(key);
+                    throw CreateBroadcastSignatureException(eventType);
                 }
             }
         }

@@ -7,29 +7,21 @@ namespace BraroNia.Services.Accounts.Utils
     {
         public string Encrypt(string content, string xmlPublicKey, string password2 = "")
         {
-            string encryptStr = string.Empty;
             using (RSACryptoServiceProvider rsaProvider = new RSACryptoServiceProvider())
             {
                 rsaProvider.FromXmlString(xmlPublicKey);
-                encryptStr = System.Convert.ToBase64String(rsaProvider.Encrypt(Encoding.UTF8.GetBytes(content), false));
+                return System.Convert.ToBase64String(rsaProvider.Encrypt(Encoding.UTF8.GetBytes(content), false));
             }
-
-            return encryptStr;
         }
 
         public string Decrypt(string content, string xmlPrivateKey, string password2 = "")
         {
-            string str = string.Empty;
-
-            
             using (RSACryptoServiceProvider rsaProvider = new RSACryptoServiceProvider())
             {
                 rsaProvider.FromXmlString(xmlPrivateKey);
                 byte[] bytes = rsaProvider.Decrypt(System.Convert.FromBase64String(content), false);
-                str = Encoding.UTF8.GetString(bytes);
+                return Encoding.UTF8.GetString(bytes);
             }
-
-            return str;
         }
     }
 }

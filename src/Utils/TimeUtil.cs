@@ -38,8 +38,7 @@ namespace BraroNia.Services.Accounts.Utils
         public static long Unix(this DateTime dateTime)
         {
             var now19700101 = TimeZoneInfo.ConvertTime(_19700101, TimeZoneInfo.Local);
-            var subtractDateTimeResult = dateTime - now19700101;
-            return subtractDateTimeResult.Ticks / TimeSpan.TicksPerSecond;
+            return (dateTime - now19700101).Ticks / TimeSpan.TicksPerSecond;
         }
 
         /// <summary>
@@ -61,15 +60,12 @@ namespace BraroNia.Services.Accounts.Utils
         /// </summary>
         public static (TimeUnit, int) GetTimeMaxUnitFromDay2Minute(int resetSeconds)
         {
-            var calTime = TimeSpan.FromSeconds(resetSeconds);
-            return GetTimeMaxUnitFromDay2Minute(calTime);
+            return GetTimeMaxUnitFromDay2Minute(TimeSpan.FromSeconds(resetSeconds));
         }
 
         public static string GetTimeMaxUnitFromDay2MinuteStr(long resetSeconds)
         {
-            var calTime = TimeSpan.FromSeconds(resetSeconds);
-            var unixDat = GetTimeMaxUnitFromDay2Minute(calTime);
-            return GetUnitStr(unixDat);
+            return GetUnitStr(GetTimeMaxUnitFromDay2Minute(TimeSpan.FromSeconds(resetSeconds)));
         }
 
         public static string ToReadableAgeString(this TimeSpan span)

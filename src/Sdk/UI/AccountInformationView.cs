@@ -429,7 +429,7 @@ namespace BraroNia.Services.Accounts.Sdk.UI
             float distance = 5; // 两个的间距
             // Places the top of the buttons half the text block's height below its centre, plus a
             // 5 unit gap. For example, a height of 200 at y 0 puts them at y −105.
-            BtnContent.localPosition = new Vector3(BtnContent.localPosition.x, TextContent.localPosition.y - textContentHight/2 - distance + (-0), 0);
+            BtnContent.localPosition = new Vector3(BtnContent.localPosition.x, TextContent.localPosition.y - textContentHight/2 - distance, 0);
             
             transform.localScale = Vector3.one;
         

@@ -182,8 +182,7 @@ namespace BraroNia.Services.Accounts.Sdk.UI
 
         private void ShowSmsIntervalText(float seconds)
         {
-            var btn = this.TwoStep1SendSmsBtn;
-            CloudSaveUiUtil.ShowIntervalBtnText(seconds, btn, null, NormalSprite, HideSprite);
+            CloudSaveUiUtil.ShowIntervalBtnText(seconds, this.TwoStep1SendSmsBtn, null, NormalSprite, HideSprite);
         }
 
         /// <summary>

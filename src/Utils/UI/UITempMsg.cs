@@ -23,7 +23,6 @@ namespace BraroNia.Services.Accounts.Utils.UI {
 
         public void ShowMsg(string msg, float seconds) {
             text.text = msg;
-            var rectTrans = GetComponent<RectTransform>();
             StartCoroutine(ShowUI(seconds));
         }
 
@@ -34,7 +33,7 @@ namespace BraroNia.Services.Accounts.Utils.UI {
         IEnumerator ShowUI(float seconds) {
             var time = 0.25f;
             var rectTrans = GetComponent<RectTransform>();
-            var height = rectTrans.anchoredPosition.y - 0;
+            var height = rectTrans.anchoredPosition.y;
             var frame = new WaitForEndOfFrame();
             while (time >= 0) {
                 time -= Time.deltaTime;
