@@ -245,18 +245,18 @@ namespace BraroNia.Services.Accounts.Features
                         .AsEnumerable())
                     .ToObservable()
                     .ObserveOnMainThread()
-                    .Select(tasks => tasks.Where(r => r.IsOk()).Select(r => UpsertOrderInCache(r.Data)).ToList())
-                    .SelectMany(unclaimedOrders => Observable.Return(
+                    .Select(claimResults => claimResults.Where(r => r.IsOk()).Select(r => UpsertOrderInCache(r.Data)).ToList())
+                    .SelectMany(claimedOrders => Observable.Return(
                         Result<List<ClientOrder>, Failure<ListOrderErrorKind>>.Ok(reply.Orders.Select(order =>
                         {
                             // A Paid order whose claim succeeded is reported as the claimed order
                             // returned by the server. If the claim failed, the original Paid order
                             // is kept.
-                            var unclaimedOrder =  unclaimedOrders.FirstOrDefault(o => o.Id == order.Id);
+                            var claimedOrder =  claimedOrders.FirstOrDefault(o => o.Id == order.Id);
                             
                             return new ClientOrder
                             {
-                                Order = order.Status == OrderStatus.Paid ? ( unclaimedOrder == null ? order : unclaimedOrder) :  order,
+                                Order = order.Status == OrderStatus.Paid ? ( claimedOrder == null ? order : claimedOrder) :  order,
                                 Received = order.Status == OrderStatus.Claimed && !orderIdsInCache.Contains(order.Id),
                             };
                         }).ToList())
@@ -366,13 +366,13 @@ namespace BraroNia.Services.Accounts.Features
                 // itself on the first pay callback it receives. The callback is not filtered by
                 // agent or order id.
                 Action<ParamPay, PayState, SdkAgent> onPay = null;
-                onPay = (json, state, currentAgent) =>
+                onPay = (paramPay, state, currentAgent) =>
                 {
                     this._adaptor.AgentHub.Callback.onPay -= onPay;
                     Debug.Log("receive agent callback");
-                    Debug.Log($"agent onPayCallback receive: {json}");
+                    Debug.Log($"agent onPayCallback receive: {paramPay}");
                     Debug.Log($"is the some agent: {currentAgent == agent}");
-                    subject.OnNext((json, state, currentAgent));
+                    subject.OnNext((paramPay, state, currentAgent));
                     Debug.Log("call on next");
                     try
                     {

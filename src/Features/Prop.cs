@@ -66,9 +66,9 @@ namespace Features
             {
                 var orders = StateManager.Cache.GetObject<List<Order>>(CacheTag) ?? new List<Order>();
 
-                var newOrder = orders.Where(o => o.Id != order.Id).ToList();
+                var remainingOrders = orders.Where(o => o.Id != order.Id).ToList();
 
-                StateManager.Cache.SaveObject(CacheTag, newOrder);
+                StateManager.Cache.SaveObject(CacheTag, remainingOrders);
             });
         }
     }

@@ -33,8 +33,8 @@ namespace BraroNia.Services.Accounts.Sdk
         {
             string returnMsg = string.Empty;
 
-            (bool canClick, float waitTime) = FrequentCheckUtil.CheckFrequent(LOGINTAG);
-            if (canClick)
+            (bool isThrottled, float waitTime) = FrequentCheckUtil.CheckFrequent(LOGINTAG);
+            if (isThrottled)
             {
                 CommonUiUtil.ShowLoadingWindow(ShowLoadingTransformParent, waitTime);
 
@@ -150,7 +150,7 @@ namespace BraroNia.Services.Accounts.Sdk
         /// </summary>
         public static async Task<(bool, string)> EmailOrPhoneLogin(string account, string password)
         {
-            //expection的异常信息
+            //exception的异常信息
             (bool result, string returnMsg) expResult = default;
             Action<Exception> exp = a =>
             {
@@ -159,21 +159,20 @@ namespace BraroNia.Services.Accounts.Sdk
 
             var (result, returnMsg) = (false, string.Empty);
 
-            // Despite its name, isEmail is true for any valid phone number or email, because
-            // CheckAccountValid accepts both.
-            var (isEmail, resultReturnMsg) =  CheckAccountValid(account, ref returnMsg);
+            // CheckAccountValid accepts any valid phone number or email.
+            var (isValidAccount, _) = CheckAccountValid(account, ref returnMsg);
             // The password check writes its message into the same returnMsg. When both inputs are
             // invalid, the password message is the one shown.
             bool legalPassword = CheckLoginPasswordValid(password, ref returnMsg);
 
-            if(!isEmail || !legalPassword)
+            if(!isValidAccount || !legalPassword)
             {
                 //非法输入的时候叫上报曝光事件
                 UniversalSdkType accountType = AccountStateManager.Instance.MatchAccountTypeByAccount(account);
 
                 // The reason string shows which inputs failed. For example, a bad account with a
                 // good password gives "InvalidAccount".
-                var errorStr = !isEmail && !legalPassword ? "InvalidAccount&Password" : !isEmail ? "InvalidAccount" : "InvalidPassword";
+                var errorStr = !isValidAccount && !legalPassword ? "InvalidAccount&Password" : !isValidAccount ? "InvalidAccount" : "InvalidPassword";
 
                 AccountStateManager.Instance.Events.OnLoginResultAction(Result<AccountSuccessResult, Failure<AccountFailResult>>.Err(new Failure<AccountFailResult>()
                 {
@@ -211,7 +210,7 @@ namespace BraroNia.Services.Accounts.Sdk
         /// <summary>
         /// 注册基础方法
         /// </summary>
-        private static async Task<(bool result, string returnMsg)> BaseRegeiste(string account, string code, string password, string confirmPassword, Action<Exception> exp = null)
+        private static async Task<(bool result, string returnMsg)> BaseRegister(string account, string code, string password, string confirmPassword, Action<Exception> exp = null)
         {
             string returnMsg = string.Empty;
 
@@ -233,10 +232,10 @@ namespace BraroNia.Services.Accounts.Sdk
                 return (false, msg);
             }
 
-            (bool canClick, float waitTime) = FrequentCheckUtil.CheckFrequent(REGISTETAG);
-            // A true canClick means throttled, as with login. The rejection is reported as a
-            // sign-up failure with "FrequentClick".
-            if (canClick)
+            (bool isThrottled, float waitTime) = FrequentCheckUtil.CheckFrequent(REGISTETAG);
+            // Throttled as with login. The rejection is reported as a sign-up failure with
+            // "FrequentClick".
+            if (isThrottled)
             {
                 CommonUiUtil.ShowLoadingWindow(ShowLoadingTransformParent, waitTime);
 
@@ -296,7 +295,7 @@ namespace BraroNia.Services.Accounts.Sdk
         /// </summary>
         public static async Task<(bool, string)> EmailRegiste(string email,string verificationCode, string password, string confirmPassword)
         {
-            //expection的异常信息
+            //exception的异常信息
             (bool result, string returnMsg) expResult = default;
             Action<Exception> exp = a =>
             {
@@ -305,16 +304,16 @@ namespace BraroNia.Services.Accounts.Sdk
 
             var (result, returnMsg) = (false, string.Empty);
 
-            var (isEmail, resultReturnMsg) = CheckAccountValid(email, ref returnMsg);
+            var (isValidAccount, _) = CheckAccountValid(email, ref returnMsg);
             // ValidatePassword's message replaces whatever CheckAccountValid wrote just before only
             // when the password is invalid, so it is the one shown when both are.
             bool legalPassword = Utils.RegexUtil.ValidatePassword(password, out var passwordMsg);
             returnMsg = legalPassword ? returnMsg : passwordMsg;
 
-            if (!isEmail || !legalPassword)
+            if (!isValidAccount || !legalPassword)
             {
                 //非法输入的时候叫上报曝光事件
-                var errorStr = !isEmail && !legalPassword ? "InvalidAccount&Password" : !isEmail ? "InvalidAccount" : "InvalidPassword";
+                var errorStr = !isValidAccount && !legalPassword ? "InvalidAccount&Password" : !isValidAccount ? "InvalidAccount" : "InvalidPassword";
 
                 AccountStateManager.Instance.Events.OnSignUpResultAction(Result<AccountSuccessResult, Failure<AccountFailResult>>.Err(new Failure<AccountFailResult>()
                 {
@@ -336,7 +335,7 @@ namespace BraroNia.Services.Accounts.Sdk
                 return (result, returnMsg);
             }
 
-            (result, returnMsg) = await BaseRegeiste(email,verificationCode, password, confirmPassword, exp);
+            (result, returnMsg) = await BaseRegister(email,verificationCode, password, confirmPassword, exp);
 
             var (real, realReturnMsg) = expResult;
 
@@ -353,7 +352,7 @@ namespace BraroNia.Services.Accounts.Sdk
         public static async Task<(bool, string)> PhoneRegiste(string phoneNumber, string verificationCode, string password, string confirmPassword)
         {
 
-            //expection的异常信息
+            //exception的异常信息
             (bool result, string returnMsg) expResult = default;
             Action<Exception> exp = a =>
             {
@@ -362,14 +361,14 @@ namespace BraroNia.Services.Accounts.Sdk
 
             var (result, returnMsg) = (false, string.Empty);
 
-            var (isEmail, resultReturnMsg) = CheckAccountValid(phoneNumber, ref returnMsg);
+            var (isValidAccount, _) = CheckAccountValid(phoneNumber, ref returnMsg);
             bool legalPassword = Utils.RegexUtil.ValidatePassword(password, out var passwordMsg);
             returnMsg = legalPassword ? returnMsg : passwordMsg;
 
-            if (!isEmail || !legalPassword)
+            if (!isValidAccount || !legalPassword)
             {
                 //非法输入的时候叫上报曝光事件
-                var errorStr = !isEmail && !legalPassword ? "InvalidAccount&Password" : !isEmail ? "InvalidAccount" : "InvalidPassword";
+                var errorStr = !isValidAccount && !legalPassword ? "InvalidAccount&Password" : !isValidAccount ? "InvalidAccount" : "InvalidPassword";
 
                 AccountStateManager.Instance.Events.OnSignUpResultAction(Result<AccountSuccessResult, Failure<AccountFailResult>>.Err(new Failure<AccountFailResult>()
                 {
@@ -391,7 +390,7 @@ namespace BraroNia.Services.Accounts.Sdk
                 return (result, returnMsg);
             }
 
-            (result, returnMsg) = await BaseRegeiste(phoneNumber, verificationCode, password, confirmPassword, exp);
+            (result, returnMsg) = await BaseRegister(phoneNumber, verificationCode, password, confirmPassword, exp);
 
             var (real, realReturnMsg) = expResult;
 
@@ -411,7 +410,7 @@ namespace BraroNia.Services.Accounts.Sdk
         /// </summary>
         public static async Task<(bool result, string returnMsg)> UnbindMac()
         {
-            //expection的异常信息
+            //exception的异常信息
             (bool result, string returnMsg) expResult = default;
             Action<Exception> exp = a =>
             {
@@ -445,10 +444,10 @@ namespace BraroNia.Services.Accounts.Sdk
         {
             (bool result, string returnMsg) resultTuple = (false, string.Empty);
 
-            (bool canClick, float waitTime) = FrequentCheckUtil.CheckFrequent(CLICKFORGETPASSWORDTAG);
-            // A true canClick means throttled. Unlike login and register, no failure event is
-            // raised here, and the loader uses the cloud-save parent.
-            if (canClick)
+            (bool isThrottled, float waitTime) = FrequentCheckUtil.CheckFrequent(CLICKFORGETPASSWORDTAG);
+            // When throttled, unlike login and register, no failure event is raised here, and the
+            // loader uses the cloud-save parent.
+            if (isThrottled)
             {
                 CommonUiUtil.ShowLoadingWindow(ShowLoadingCloudSaveParent, waitTime);
 
@@ -510,7 +509,7 @@ namespace BraroNia.Services.Accounts.Sdk
         /// </summary>
         public static async Task<(bool, string)> EmailChangePassword(string account, string newpassword, string confirmPassword)
         {
-            //expection的异常信息
+            //exception的异常信息
             (bool result, string returnMsg) expResult = default;
             Action<Exception> exp = a =>
             {
@@ -564,7 +563,7 @@ namespace BraroNia.Services.Accounts.Sdk
         /// </summary>
         public static async Task<(bool, string)> PhoneChangePassword(string account, string newpassword, string confirmPassword, string smsCode)
         {
-            //expection的异常信息
+            //exception的异常信息
             (bool result, string returnMsg) expResult = default;
             Action<Exception> exp = a =>
             {
@@ -627,7 +626,7 @@ namespace BraroNia.Services.Accounts.Sdk
         /// </summary>
         public static async Task<(bool, string)> EmailAccountBindPhone(string phone)
         {
-            //expection的异常信息
+            //exception的异常信息
             (bool result, string returnMsg) expResult = default;
             Action<Exception> exp = a =>
             {
@@ -711,7 +710,7 @@ namespace BraroNia.Services.Accounts.Sdk
         /// </summary>
         public static async Task<(bool, string)> EmailChangeAccount(string newAccount, string confirmNewAccount)
         {
-            //expection的异常信息
+            //exception的异常信息
             (bool result, string returnMsg) expResult = default;
             Action<Exception> exp = a =>
             {
@@ -762,7 +761,7 @@ namespace BraroNia.Services.Accounts.Sdk
         /// </summary>
         public static async Task<(bool, string)> PhoneChangeAccount(string newAccount)
         {
-            //expection的异常信息
+            //exception的异常信息
             (bool result, string returnMsg) expResult = default;
             Action<Exception> exp = a =>
             {
@@ -812,7 +811,7 @@ namespace BraroNia.Services.Accounts.Sdk
         /// </summary>
         public static async Task<(bool, string)> VerifySmsCode(string phoneNumber, string smsCode)
         {
-            //expection的异常信息
+            //exception的异常信息
             (bool result, string returnMsg) expResult = default;
             Action<Exception> exp = a =>
             {
@@ -839,8 +838,8 @@ namespace BraroNia.Services.Accounts.Sdk
 
             // Format checks run before the throttle, so invalid input never consumes a throttle
             // slot.
-            var (canClick, waitTime) = FrequentCheckUtil.CheckFrequent(VERIFYSMSCODETAG);
-            if (canClick)
+            var (isThrottled, waitTime) = FrequentCheckUtil.CheckFrequent(VERIFYSMSCODETAG);
+            if (isThrottled)
             {
                 CommonUiUtil.ShowLoadingWindow(ShowLoadingCloudSaveParent, waitTime);
 
@@ -870,7 +869,7 @@ namespace BraroNia.Services.Accounts.Sdk
         /// </summary>
         public static async Task<(bool, string)> SendSmsCode(string phoneNumber)
         {
-            //expection的异常信息
+            //exception的异常信息
             (bool result, string returnMsg) expResult = default;
 
 
@@ -891,8 +890,8 @@ namespace BraroNia.Services.Accounts.Sdk
             // only through tcs or expResult.
             Action onConfirm = async () =>
             {
-                var (canClick, waitTime) = FrequentCheckUtil.CheckFrequent(SENDSMSCODETAG);
-                if (canClick)
+                var (isThrottled, waitTime) = FrequentCheckUtil.CheckFrequent(SENDSMSCODETAG);
+                if (isThrottled)
                 {
                     // When throttled, the loading window shows for a random time between 1 and 2
                     // seconds. NextDouble is in [0, 1), so adding 1 gives [1, 2).
@@ -928,7 +927,7 @@ namespace BraroNia.Services.Accounts.Sdk
             };
 
            
-            Action onCancle = () =>
+            Action onCancel = () =>
             {
                 //不能简单的用onCancle(tcs?.TrySetException(new OperationCanceledException()));
                 result = false;
@@ -938,8 +937,8 @@ namespace BraroNia.Services.Accounts.Sdk
             };
 
             //触发弹窗
-            CommonUiUtil.ShowDialogWindow(ShowLoadingCloudSaveParent, $"{Singleton<Localization>.Instance.GetNetLocalization("cloudsave/confirm_phone_number", "确认手机号码")}", string.Format(Singleton<Localization>.Instance.GetNetLocalization("cloudsave/goto_send_smdcode", "我们将发送验证码短信到这个号码 +86 {0}"), phoneNumber), onConfirm, onCancle, CommonUiUtil.DialogOption.Both);
-            // The await only finishes once the dialog calls onConfirm or onCancle. Each completes
+            CommonUiUtil.ShowDialogWindow(ShowLoadingCloudSaveParent, $"{Singleton<Localization>.Instance.GetNetLocalization("cloudsave/confirm_phone_number", "确认手机号码")}", string.Format(Singleton<Localization>.Instance.GetNetLocalization("cloudsave/goto_send_smdcode", "我们将发送验证码短信到这个号码 +86 {0}"), phoneNumber), onConfirm, onCancel, CommonUiUtil.DialogOption.Both);
+            // The await only finishes once the dialog calls onConfirm or onCancel. Each completes
             // tcs through TrySetResult, so a second completion is ignored and never throws.
             (result, returnMsg) = await tcs.Task;
 
@@ -1019,11 +1018,11 @@ namespace BraroNia.Services.Accounts.Sdk
         /// This logs the exception, or a marker when it is null. It always returns the same
         /// localized server-error text, whatever the exception was.
         /// </summary>
-        private static Func<Exception, string> expFunc = expection =>
+        private static Func<Exception, string> expFunc = exception =>
         {
-            if (expection != null)
+            if (exception != null)
             {
-                Singleton<LogHelper>.Instance.LogError(expection);
+                Singleton<LogHelper>.Instance.LogError(exception);
             }
             else
             {

@@ -28,7 +28,7 @@ namespace BraroNia.Services.Accounts.Sdk
         private CloudSaveInfoView _cloudSaveInfoView;
 
         //当前显示的界面
-        private BaseUIView _currectShowView;
+        private BaseUIView _currentShowView;
 
         //记录遮罩层的队列
         private Queue<BaseUIView> _maskViews;
@@ -81,7 +81,7 @@ namespace BraroNia.Services.Accounts.Sdk
             }
 
             SdkEvents.LogoutAction += LogOut;
-            CommonUiUtil.FocusCheckAction += FoucusAction;
+            CommonUiUtil.FocusCheckAction += AddFocusAction;
             CloudSaveUiUtil.AddAccountViewAction += AddUsedAccount;
             CloudSaveUiUtil.OpenBindPhoneViewAction += OpenBindPhoneViewAction;
             CloudSaveUiUtil.OpenLoginViewAction += OpenLoginViewAction;
@@ -121,7 +121,7 @@ namespace BraroNia.Services.Accounts.Sdk
             EventSystem.RemoveListener<string>(NewUIEventEnum.AddUseAccount, AddUsedAccount);
 
             SdkEvents.LogoutAction -= LogOut;
-            CommonUiUtil.FocusCheckAction -= FoucusAction;
+            CommonUiUtil.FocusCheckAction -= AddFocusAction;
             CloudSaveUiUtil.AddAccountViewAction -= AddUsedAccount;
             CloudSaveUiUtil.OpenBindPhoneViewAction -= OpenBindPhoneViewAction;
             CloudSaveUiUtil.OpenLoginViewAction -= OpenLoginViewAction;
@@ -434,7 +434,7 @@ namespace BraroNia.Services.Accounts.Sdk
         /// <summary>
         /// Actions queued here run once, on the next time the application regains focus.
         /// </summary>
-        private void FoucusAction(Action action)
+        private void AddFocusAction(Action action)
         {
             FocusActionList += action;
         }

@@ -178,7 +178,7 @@ namespace BraroNia.Services.Accounts.Sdk
                     };
                     // The second button also reports success, so the login counts as successful
                     // whichever button is pressed.
-                    Action confirmLogout = () =>
+                    Action reportLoginSuccess = () =>
                     {
                         AccountStateManager.Instance.Events.OnLoginResultAction(
                             Result<AccountSuccessResult, Failure<AccountFailResult>>.Ok(
@@ -188,7 +188,7 @@ namespace BraroNia.Services.Accounts.Sdk
                         Singleton<Localization>.Instance.GetNetLocalization("cloudsave/I_mul_tip6", "警告"),
                         Singleton<Localization>.Instance.GetNetLocalization("cloudsave/guide_bind",
                             "请在30天内绑定实际使用的手机号，若超期未绑定导致账号无法登录，请玩家自行负责"),
-                        openBindPhoneView, confirmLogout, CommonUiUtil.DialogOption.Both);
+                        openBindPhoneView, reportLoginSuccess, CommonUiUtil.DialogOption.Both);
                 }
                 else
                 {

@@ -50,11 +50,11 @@ namespace BraroNia.Services.Accounts.Sdk
 
         public static event System.Action<bool> LogoutAction;
 
-        public void OnLogoutAction(bool e)
+        public void OnLogoutAction(bool logoutSuccess)
         {
             try
             {
-                LogoutAction?.Invoke(e);
+                LogoutAction?.Invoke(logoutSuccess);
             }
             catch (System.Exception ex)
             {
