@@ -26,7 +26,7 @@ namespace BraroNia.Services.Accounts.Sdk.UI
         /// Moves the account to the front of the list so it is never stored twice; the list is
         /// saved before the options are rebuilt.
         /// </summary>
-        internal void AddAccounts(string account)
+        internal void AddAccount(string account)
         {
             AccountStateManager.Instance.Cache.UsedAccounts.Remove(account);
             AccountStateManager.Instance.Cache.UsedAccounts.Insert(0, account);
@@ -79,7 +79,7 @@ namespace BraroNia.Services.Accounts.Sdk.UI
         {
             if (result.IsOk())
             {
-                AddAccounts(AccountStateManager.Instance.State.View.LastLoginAccount);
+                AddAccount(AccountStateManager.Instance.State.View.LastLoginAccount);
             }
         }
 

@@ -194,15 +194,15 @@ namespace BraroNia.Services.Accounts.Sdk.UI
             {
                 LogOutBtn.gameObject.SetActive(true);
 
-                var hasBind_phone = AccountStateManager.Instance.AcceptRegisterType(UniversalSdkType.Phone);
-                var hasBind_email = AccountStateManager.Instance.AcceptRegisterType(UniversalSdkType.Email);
+                var acceptsPhoneRegister = AccountStateManager.Instance.AcceptRegisterType(UniversalSdkType.Phone);
+                var acceptsEmailRegister = AccountStateManager.Instance.AcceptRegisterType(UniversalSdkType.Email);
                 
                 var state2 = AccountStateManager.Instance.State;
                 var profiles = AccountStateManager.Instance.Config.Distro.Profiles;
                 
                 // The email and phone rules apply only when exactly one of the two register types
                 // is accepted; with both or neither, these buttons keep their earlier state.
-                if (hasBind_email && !hasBind_phone)
+                if (acceptsEmailRegister && !acceptsPhoneRegister)
                 {
                     // Changing the email is offered only while the address is not yet validated
                     // and the profile allows editing.
@@ -210,7 +210,7 @@ namespace BraroNia.Services.Accounts.Sdk.UI
                     ChangePhoneBtn.gameObject.SetActive(false);
                     BindPhoneBtn.gameObject.SetActive(false);
                 }
-                if (hasBind_phone && !hasBind_email)
+                if (acceptsPhoneRegister && !acceptsEmailRegister)
                 {
                     ChangeEmailBtn.gameObject.SetActive(false);
                     if (string.IsNullOrEmpty(state2.User.Phone))
@@ -224,14 +224,14 @@ namespace BraroNia.Services.Accounts.Sdk.UI
                         ChangePhoneBtn.gameObject.SetActive(profiles.Phone.Editable == EditableKind.Editable);
                     }
                 }
-                var hasAutoLogin_google = AccountStateManager.Instance.AcceptLoginType(UniversalSdkType.Google);
-                var hasAutoLogin_apple = AccountStateManager.Instance.AcceptLoginType(UniversalSdkType.Apple);
+                var acceptsGoogleLogin = AccountStateManager.Instance.AcceptLoginType(UniversalSdkType.Google);
+                var acceptsAppleLogin = AccountStateManager.Instance.AcceptLoginType(UniversalSdkType.Apple);
 
                 // Google and Apple binding are offered only when that login type is accepted, no
                 // Google or Apple ID is linked yet, the profile allows editing and
                 // GetLegencyAvailable returns true.
-                BindGoogleBtn.gameObject.SetActive(hasAutoLogin_google && string.IsNullOrEmpty(state.User.GooglePlay?.OpenId) && profiles.Google.Editable == EditableKind.Editable && AccountStateManager.Instance.Events.GetLegencyAvailable());
-                BindAppleBtn.gameObject.SetActive(hasAutoLogin_apple && string.IsNullOrEmpty(state.User.Apple?.Sub) && profiles.Apple.Editable == EditableKind.Editable && AccountStateManager.Instance.Events.GetLegencyAvailable());
+                BindGoogleBtn.gameObject.SetActive(acceptsGoogleLogin && string.IsNullOrEmpty(state.User.GooglePlay?.OpenId) && profiles.Google.Editable == EditableKind.Editable && AccountStateManager.Instance.Events.GetLegencyAvailable());
+                BindAppleBtn.gameObject.SetActive(acceptsAppleLogin && string.IsNullOrEmpty(state.User.Apple?.Sub) && profiles.Apple.Editable == EditableKind.Editable && AccountStateManager.Instance.Events.GetLegencyAvailable());
                 BtnContent.gameObject.SetActive(true);
             }
             else
@@ -425,11 +425,11 @@ namespace BraroNia.Services.Accounts.Sdk.UI
             transform.localScale = Vector3.zero;
             yield return new WaitForEndOfFrame();
         
-            float textContentHight = TextContent.GetComponent<RectTransform>().sizeDelta.y;
+            float textContentHeight = TextContent.GetComponent<RectTransform>().sizeDelta.y;
             float distance = 5; // 两个的间距
             // Places the top of the buttons half the text block's height below its centre, plus a
             // 5 unit gap. For example, a height of 200 at y 0 puts them at y −105.
-            BtnContent.localPosition = new Vector3(BtnContent.localPosition.x, TextContent.localPosition.y - textContentHight/2 - distance, 0);
+            BtnContent.localPosition = new Vector3(BtnContent.localPosition.x, TextContent.localPosition.y - textContentHeight/2 - distance, 0);
             
             transform.localScale = Vector3.one;
         

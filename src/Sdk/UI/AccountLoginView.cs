@@ -133,7 +133,7 @@ namespace BraroNia.Services.Accounts.Sdk.UI {
         }
 
         public void AddUsedAccounts(string account) {
-            accountDropdown.AddAccounts(account);
+            accountDropdown.AddAccount(account);
         }
         /// <summary>
         /// Hiding clears the password and switches the field back to masked input.
@@ -159,9 +159,9 @@ namespace BraroNia.Services.Accounts.Sdk.UI {
                 // jitter.
                 Vector2 orgpos = content.GetComponent<RectTransform>().anchoredPosition;
                 for (int i = 0; i < 6; i++) {
-                    float posRadomX = UnityEngine.Random.Range(-5f, 5f);
-                    float posRadomY = UnityEngine.Random.Range(-5f, 5f);
-                    content.GetComponent<RectTransform>().anchoredPosition = new Vector2(orgpos.x + posRadomX, orgpos.y + posRadomY);
+                    float offsetX = UnityEngine.Random.Range(-5f, 5f);
+                    float offsetY = UnityEngine.Random.Range(-5f, 5f);
+                    content.GetComponent<RectTransform>().anchoredPosition = new Vector2(orgpos.x + offsetX, orgpos.y + offsetY);
                     yield return new WaitForSeconds(0.03f);
                 }
 

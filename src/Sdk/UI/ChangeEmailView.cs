@@ -24,17 +24,16 @@ namespace BraroNia.Services.Accounts.Sdk.UI {
 
         public GameObject ConfirmPasswordDiffGa;
         public override void InitView() {
-            // The local name mentions passwords but holds the email form. PasswordDiffGa and
-            // ConfirmPasswordDiffGa below are likewise the new-email mismatch markers.
-            var changPasswordContent = base.transform.Find("EmailLoginRegisteContent/Content");
+            // PasswordDiffGa and ConfirmPasswordDiffGa below are the new-email mismatch markers.
+            var changeEmailContent = base.transform.Find("EmailLoginRegisteContent/Content");
 
-            EmailInputField = changPasswordContent.Find("EmailInputField").GetComponent<InputField>();
-            NewEmailInputField = changPasswordContent.Find("NewEmailInputField").GetComponent<InputField>();
+            EmailInputField = changeEmailContent.Find("EmailInputField").GetComponent<InputField>();
+            NewEmailInputField = changeEmailContent.Find("NewEmailInputField").GetComponent<InputField>();
 
-            ConfirmNewEmailInputField = changPasswordContent.Find("ConfirmNewEmailInputField").GetComponent<InputField>();
+            ConfirmNewEmailInputField = changeEmailContent.Find("ConfirmNewEmailInputField").GetComponent<InputField>();
 
              ExitBtn = base.transform.Find("Title/ExitBtn").GetComponent<Button>();
-            ChangeEmailBtn = changPasswordContent.Find("ChangeEmailBtn").GetComponent<Button>();
+            ChangeEmailBtn = changeEmailContent.Find("ChangeEmailBtn").GetComponent<Button>();
 
              PasswordDiffGa = NewEmailInputField.transform.Find("DiffImage").gameObject;
             ConfirmPasswordDiffGa = ConfirmNewEmailInputField.transform.Find("DiffImage").gameObject;

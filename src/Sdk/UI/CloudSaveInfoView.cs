@@ -39,8 +39,8 @@ namespace BraroNia.Services.Accounts.Sdk.UI {
 
             // Runs once now and again on each language change. The handler is removed in OnDestroy
             // so the singleton holds no reference to a destroyed view.
-            SolveCnText();
-            Singleton<Localization>.Instance.OnLocalizeEvent += SolveCnText;
+            RefreshDetailText();
+            Singleton<Localization>.Instance.OnLocalizeEvent += RefreshDetailText;
             // 汉化
             CloudSaveUiUtil.AddLocalize(transform.Find("Title/Text").GetComponent<Text>(), "cloudsave/account&cloudsave");
             CloudSaveUiUtil.AddLocalize(CloudSaveInfoBtn.transform.Find("Text").GetComponent<Text>(), "cloudsave/more_cloudsave_info");
@@ -48,7 +48,7 @@ namespace BraroNia.Services.Accounts.Sdk.UI {
             base.InitView();
         }
 
-        private void SolveCnText() {
+        private void RefreshDetailText() {
             if (AccountStateManager.Instance.OnlyLoginByOAuth()) {
                 // Chinese and Traditional Chinese pass an empty second argument. Other languages
                 // pass the Chinese language name instead.
@@ -71,7 +71,7 @@ namespace BraroNia.Services.Accounts.Sdk.UI {
             base.ShowView(objects);
         }
         public void OnDestroy() {
-            Singleton<Localization>.Instance.OnLocalizeEvent -= SolveCnText;
+            Singleton<Localization>.Instance.OnLocalizeEvent -= RefreshDetailText;
         }
         void ClickExitBtn() {
             HideView();

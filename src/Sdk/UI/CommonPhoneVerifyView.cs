@@ -40,13 +40,13 @@ namespace BraroNia.Services.Accounts.Sdk.UI
             SercurityVerifyImageGa = titleTran.Find("SercurityVerifyImage").gameObject;
             ImageGas = new[] {ChangePhoneImageGa, BindPhoneImageGa, SercurityVerifyImageGa};
 
-            var textTran = transform.Find("Content");
-            GuideText = textTran.Find("GuideText").GetComponent<Text>();
-            IntervalText = textTran.Find("IntervalTextContent/IntervalText").GetComponent<Text>();
-            SendSmsBtn = textTran.Find("SmsContent/SendSmsBtn").GetComponent<Button>();
-            VerifySmsCodeBtn = textTran.Find("VerifySmsCodeBtn").GetComponent<Button>();
-            PhoneNumberInputField = textTran.Find("PhoneNumberInputField").GetComponent<InputField>();
-            SmsInputField = textTran.Find("SmsContent/SmsInputField").GetComponent<InputField>();
+            var contentTran = transform.Find("Content");
+            GuideText = contentTran.Find("GuideText").GetComponent<Text>();
+            IntervalText = contentTran.Find("IntervalTextContent/IntervalText").GetComponent<Text>();
+            SendSmsBtn = contentTran.Find("SmsContent/SendSmsBtn").GetComponent<Button>();
+            VerifySmsCodeBtn = contentTran.Find("VerifySmsCodeBtn").GetComponent<Button>();
+            PhoneNumberInputField = contentTran.Find("PhoneNumberInputField").GetComponent<InputField>();
+            SmsInputField = contentTran.Find("SmsContent/SmsInputField").GetComponent<InputField>();
             NormalSprite = SendSmsBtn.image.sprite;
             HideSprite = SendSmsBtn.transform.Find("DisableImage").GetComponent<Image>().sprite;
 

@@ -144,7 +144,7 @@ namespace BraroNia.Services.Accounts.Sdk.UI
             ExplainText.gameObject.SetActive(false);
 
             ExitBtn.onClick.AddListener(ClickExitBtn);
-            RegisteViewBtn.onClick.AddListener(ClickRegisteViewBtn1);
+            RegisteViewBtn.onClick.AddListener(ClickRegisteViewBtn);
             LoginBtn.onClick.AddListener(ClickLoginBtn);
             GotoChangePasswordBtn.onClick.AddListener(ClickGotoChangePasswordBtn);
             LoginPasswordSeeBtn.onClick.AddListener(ClickLoginPasswordSeeBtn);
@@ -255,7 +255,7 @@ namespace BraroNia.Services.Accounts.Sdk.UI
 
         public void AddUsedAccounts(string account)
         {
-            accountDropdown.AddAccounts(account);
+            accountDropdown.AddAccount(account);
         }
 
         /// <summary>
@@ -270,11 +270,11 @@ namespace BraroNia.Services.Accounts.Sdk.UI
             }
             else
             {
-                ClickLoginViewBtn2();
+                ClickLoginViewBtn();
             }
         }
 
-        private void ClickRegisteViewBtn1()
+        private void ClickRegisteViewBtn()
         {
             if (DisabledRegister)
             {
@@ -295,7 +295,7 @@ namespace BraroNia.Services.Accounts.Sdk.UI
             TitleText.text = Singleton<Localization>.Instance.GetNetLocalization("cloudsave/registe", "注册");
         }
 
-        private void ClickLoginViewBtn2()
+        private void ClickLoginViewBtn()
         {
             RegisteView.gameObject.SetActive(false);
             LoginView.gameObject.SetActive(true);
@@ -328,7 +328,7 @@ namespace BraroNia.Services.Accounts.Sdk.UI
 
             // Every show starts on the login tab with its title, whatever tab was open when the
             // view was last hidden.
-            ClickLoginViewBtn2();
+            ClickLoginViewBtn();
 
             InitInputField();
             // Signs in automatically only when nobody is signed in and both a cached account and a
@@ -375,34 +375,34 @@ namespace BraroNia.Services.Accounts.Sdk.UI
             if (!bShake)
             {
                 bShake = true;
-                var OptView = LoginView;
-                var OptToggle = LoginPrivacyPolicyToggle;
+                var targetView = LoginView;
+                var targetToggle = LoginPrivacyPolicyToggle;
                 if (!isLoginView)
                 {
-                    OptView = RegisteView;
-                    OptToggle = RegistePrivacyPolicyToggle;
+                    targetView = RegisteView;
+                    targetToggle = RegistePrivacyPolicyToggle;
                 }
                 // Saved once before shaking so every offset is relative to the resting position,
                 // not the last random one.
-                var orgpos = OptView.parent.GetComponent<RectTransform>().anchoredPosition;
+                var orgpos = targetView.parent.GetComponent<RectTransform>().anchoredPosition;
                 for (int i = 0; i < 6; i++)
                 {
                     float changeX = Random.Range(-5.0f, 5.0f);
                     float changeY = Random.Range(-5.0f, 5.0f);
-                    OptView.parent.GetComponent<RectTransform>().anchoredPosition = new Vector2(orgpos.x + changeX, orgpos.y + changeY);
+                    targetView.parent.GetComponent<RectTransform>().anchoredPosition = new Vector2(orgpos.x + changeX, orgpos.y + changeY);
                     yield return new WaitForSeconds(0.03f);
                 }
-                OptView.parent.GetComponent<RectTransform>().anchoredPosition = orgpos;
+                targetView.parent.GetComponent<RectTransform>().anchoredPosition = orgpos;
                 for (int i = 0; i < 3; i++)
                 {
-                    OptView.Find("PrivacyTog/Background_Red")?.gameObject.SetActive(false);
+                    targetView.Find("PrivacyTog/Background_Red")?.gameObject.SetActive(false);
                     yield return new WaitForSeconds(0.2f);
-                    OptView.Find("PrivacyTog/Background_Red")?.gameObject.SetActive(true);
+                    targetView.Find("PrivacyTog/Background_Red")?.gameObject.SetActive(true);
                     yield return new WaitForSeconds(0.2f);
                 }
                 // Leaves the red background showing only if the policy is still unticked once
                 // blinking ends.
-                OptView.Find("PrivacyTog/Background_Red")?.gameObject.SetActive(!OptToggle.isOn);
+                targetView.Find("PrivacyTog/Background_Red")?.gameObject.SetActive(!targetToggle.isOn);
                 bShake = false;
             }
         }
@@ -491,7 +491,7 @@ namespace BraroNia.Services.Accounts.Sdk.UI
             // failure the register form keeps its input.
             if (isSuccess)
             {
-                ClickLoginViewBtn2();
+                ClickLoginViewBtn();
                 // Read after switching tabs, because the register field is hidden but not cleared.
                 LoginEmailInputField.text = RegisteEmailInputField.text;
             }

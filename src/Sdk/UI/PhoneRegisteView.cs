@@ -60,7 +60,7 @@ namespace BraroNia.Services.Accounts.Sdk.UI
 
         private int _showStep;
         private string suggestRegisteAccount;
-        private TwoStep currectStep;
+        private TwoStep currentStep;
 
         private bool bShake = false;
 
@@ -253,19 +253,19 @@ namespace BraroNia.Services.Accounts.Sdk.UI
         {
             if (step == TwoStep.SetPassword)
             {
-                this.currectStep = TwoStep.SetPassword;
+                this.currentStep = TwoStep.SetPassword;
                 TwoStep1Tran.gameObject.SetActive(false);
                 TwoStep2Tran.gameObject.SetActive(true);
             }
             else if (step == TwoStep.VerifyCellPhone)
             {
-                this.currectStep = TwoStep.VerifyCellPhone;
+                this.currentStep = TwoStep.VerifyCellPhone;
                 TwoStep1Tran.gameObject.SetActive(true);
                 TwoStep2Tran.gameObject.SetActive(false);
             }
             else if (step == TwoStep.CloseStep)
             {
-                // Closing hides the view and opens the login view. currectStep is left unchanged,
+                // Closing hides the view and opens the login view. currentStep is left unchanged,
                 // and the next ShowView sets it to VerifyCellPhone.
                 HideView();
                 EventSystem.Broadcast(NewUIEventEnum.OpenLoginView, "");

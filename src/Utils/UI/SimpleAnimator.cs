@@ -14,9 +14,9 @@ namespace BraroNia.Services.Accounts.Utils.UI {
         private void OnEnable() {
             isActive = true;
             if (sprites!=null&&sprites.Length>0) {
-                // Started by name so the call matches nameof(Animator); each enable starts another
+                // Started by name so the call matches nameof(PlayFrames); each enable starts another
                 // instance.
-                StartCoroutine(nameof(Animator));
+                StartCoroutine(nameof(PlayFrames));
             }
         }
 
@@ -24,7 +24,7 @@ namespace BraroNia.Services.Accounts.Utils.UI {
             isActive = false;
         }
 
-        IEnumerator Animator() {
+        IEnumerator PlayFrames() {
             var waitForSecond = new WaitForSeconds(interval);
             // Always plays at least one full cycle and checks isActive only at the end of a cycle.
             do {

@@ -69,9 +69,9 @@ namespace BraroNia.Services.Accounts.Utils.UI {
         }
         
         
-        public UIWindowDialog SetTitleActive(bool imageActive)
+        public UIWindowDialog SetTitleActive(bool titleActive)
         {
-            titleText.gameObject.SetActive(imageActive);
+            titleText.gameObject.SetActive(titleActive);
             return this;
         }
 
