@@ -90,7 +90,7 @@ namespace BraroNia.Services.Accounts.Utils
             PlayerPrefs.Save();
         }
 
-        private void SolvePath(string path)
+        private void EnsureDirectoryExists(string path)
         {
             string directoryName = Path.GetDirectoryName(path);
             if (!Directory.Exists(directoryName))
@@ -107,7 +107,7 @@ namespace BraroNia.Services.Accounts.Utils
                 return;
             }
 
-            SolvePath(path);
+            EnsureDirectoryExists(path);
             File.WriteAllText(path, contents);
         }
 
@@ -126,7 +126,7 @@ namespace BraroNia.Services.Accounts.Utils
                 return;
             }
 
-            SolvePath(path);
+            EnsureDirectoryExists(path);
             File.WriteAllBytes(path, contents);
         }
 

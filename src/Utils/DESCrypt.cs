@@ -25,12 +25,12 @@ namespace BraroNia.Services.Accounts.Utils
             }
             password.CopyTo(0, secretKey, 0, password.Length);
 
-            var newIv = new char[8];
+            var iv = new char[8];
             if (password2.Length > 8)
             {
                 password2 = password2.Remove(8); //去除8位以后的字符
             }
-            password2.CopyTo(0, newIv, 0, password2.Length);
+            password2.CopyTo(0, iv, 0, password2.Length);
 
             if (cleartext == null)
             {
@@ -38,22 +38,22 @@ namespace BraroNia.Services.Accounts.Utils
             }
             SymmetricAlgorithm algorithm = new DESCryptoServiceProvider();
             algorithm.Key = Encoding.ASCII.GetBytes(secretKey);
-            algorithm.IV = Encoding.ASCII.GetBytes(newIv);
-            var stream = new MemoryStream();
-            var stream1 = new CryptoStream(stream, algorithm.CreateEncryptor(), CryptoStreamMode.Write);
-            var writer = new StreamWriter(stream1);
+            algorithm.IV = Encoding.ASCII.GetBytes(iv);
+            var memoryStream = new MemoryStream();
+            var cryptoStream = new CryptoStream(memoryStream, algorithm.CreateEncryptor(), CryptoStreamMode.Write);
+            var writer = new StreamWriter(cryptoStream);
             writer.Write(cleartext);
             writer.Dispose();
-            stream1.Dispose();
-            var buffer = stream.ToArray();
-            stream.Dispose();
+            cryptoStream.Dispose();
+            var buffer = memoryStream.ToArray();
+            memoryStream.Dispose();
             algorithm.Clear();
             return Convert.ToBase64String(buffer);
         }
 
         public string Decrypt(string ciphertext, string password, string password2 = "")
         {
-            string str1 = string.Empty;
+            string plaintext = string.Empty;
             try
             {
                 var secretKey = new char[8];
@@ -63,27 +63,27 @@ namespace BraroNia.Services.Accounts.Utils
                 }
                 password.CopyTo(0, secretKey, 0, password.Length);
 
-                var newIv = new char[8];
+                var iv = new char[8];
                 if (password2.Length > 8)
                 {
                     password2 = password2.Remove(8); //去除8位以后的字符
                 }
-                password2.CopyTo(0, newIv, 0, password2.Length);
+                password2.CopyTo(0, iv, 0, password2.Length);
 
                 if (ciphertext == null)
                 {
-                    return str1;
+                    return plaintext;
                 }
                 SymmetricAlgorithm algorithm = new DESCryptoServiceProvider();
                 algorithm.Key = Encoding.ASCII.GetBytes(secretKey);
-                algorithm.IV = Encoding.ASCII.GetBytes(newIv);
-                var stream = new MemoryStream(Convert.FromBase64String(ciphertext));
-                var stream1 = new CryptoStream(stream, algorithm.CreateDecryptor(), CryptoStreamMode.Read);
-                var reader = new StreamReader(stream1);
-                str1 = reader.ReadToEnd();
+                algorithm.IV = Encoding.ASCII.GetBytes(iv);
+                var memoryStream = new MemoryStream(Convert.FromBase64String(ciphertext));
+                var cryptoStream = new CryptoStream(memoryStream, algorithm.CreateDecryptor(), CryptoStreamMode.Read);
+                var reader = new StreamReader(cryptoStream);
+                plaintext = reader.ReadToEnd();
                 reader.Dispose();
-                stream1.Dispose();
-                stream.Dispose();
+                cryptoStream.Dispose();
+                memoryStream.Dispose();
                 algorithm.Clear();
             }
             catch (Exception err)
@@ -92,7 +92,7 @@ namespace BraroNia.Services.Accounts.Utils
                 throw new SystemException("密钥错误,数据包解密失败.");
             }
 
-            return str1;
+            return plaintext;
         }
     }
 }

@@ -61,9 +61,9 @@ namespace BraroNia.Services.Accounts.Utils
             Delete("SdkStateCache");
         }
 
-        public void SaveSdkStateCache(SdkStateCache sessionInfo)
+        public void SaveSdkStateCache(SdkStateCache stateCache)
         {
-            SaveObject("SdkStateCache", sessionInfo);
+            SaveObject("SdkStateCache", stateCache);
         }
         
         #region SessionCache operator

@@ -27,7 +27,7 @@ namespace BraroNia.Services.Accounts.Utils
             /// <summary>
             /// Amount added to the tag's freeze time each time a burst is detected.
             /// </summary>
-            public float Factorial;
+            public float FreezeTimeIncrement;
             public int ThrottleMillSeconds;
             public int CheckLockCount;
             public int CacheCount;
@@ -58,10 +58,10 @@ namespace BraroNia.Services.Accounts.Utils
         //增加记录
         public static List<DateTime> AddDateCache(string tag, DateTime dateTime)
         {
-            List<DateTime> l = GetDateCache(tag);
-            l.Add(dateTime);
-            LogHelper.Instance.Log($"clickData  {string.Join(",",l)}, add value is-{dateTime}");
-            return l;
+            List<DateTime> dateTimes = GetDateCache(tag);
+            dateTimes.Add(dateTime);
+            LogHelper.Instance.Log($"clickData  {string.Join(",",dateTimes)}, add value is-{dateTime}");
+            return dateTimes;
         }
 
         //获取缓存的List
@@ -76,15 +76,15 @@ namespace BraroNia.Services.Accounts.Utils
             }
             return dateTimes;
         }
-        //清空缓存
-        private static void ClearDateCache(List<DateTime> data, int CacheCount)
+        //裁剪缓存
+        private static void TrimDateCache(List<DateTime> data, int cacheCount)
         {
-            // Trims only once the list exceeds twice CacheCount, then keeps the newest CacheCount;
-            // e.g. CacheCount 5 keeps 11 entries down to 5. A zero or negative count trims any
+            // Trims only once the list exceeds twice cacheCount, then keeps the newest cacheCount;
+            // e.g. cacheCount 5 keeps 11 entries down to 5. A zero or negative count trims any
             // non-empty list.
-            if (data.Count > Math.Max(0, CacheCount * 2))
+            if (data.Count > Math.Max(0, cacheCount * 2))
             {
-                var datas = data.TakeLast(CacheCount).ToArray();
+                var datas = data.TakeLast(cacheCount).ToArray();
                 data.Clear();
                 data.AddRange(datas);
             }
@@ -93,13 +93,13 @@ namespace BraroNia.Services.Accounts.Utils
         public static (bool, float) CheckFrequent(string tag)
         {
             //记录数据
-            var chickData   = AddDateCache(tag, DateTime.Now);
+            var clickTimes = AddDateCache(tag, DateTime.Now);
             // FreshFreezeTime must have been called for the tag first, or this lookup throws
             // KeyNotFoundException.
-            ClearDateCache(chickData, FrequentCheckConfigDic[tag].CacheCount);
-            SaveCache(tag, chickData);
+            TrimDateCache(clickTimes, FrequentCheckConfigDic[tag].CacheCount);
+            SaveCache(tag, clickTimes);
             //用节流时间的值来分割数组
-            int[] throttleData = chickData.Throttle(FrequentCheckConfigDic[tag].ThrottleMillSeconds).Select(a => a.Count)
+            int[] throttleData = clickTimes.Throttle(FrequentCheckConfigDic[tag].ThrottleMillSeconds).Select(a => a.Count)
                 .ToArray();
             LogHelper.Instance.Log($"{tag} throttleData is {string.Join(" ", throttleData)}");
             //有连续的大于检测值的数据,比如频繁点击窗口1秒内3次
@@ -107,14 +107,14 @@ namespace BraroNia.Services.Accounts.Utils
             {
                 // Keeps only the newest CheckLockCount clicks so the next click can lock again at
                 // once, which is what lets the freeze time keep growing.
-                var saveData = chickData.TakeLast(FrequentCheckConfigDic[tag].CheckLockCount).ToArray();
+                var saveData = clickTimes.TakeLast(FrequentCheckConfigDic[tag].CheckLockCount).ToArray();
                 //清空缓存
-                chickData.Clear();
-                chickData.AddRange(saveData);
-                SaveCache(tag, chickData);
-                LogHelper.Instance.Log($"{tag} saveData is {string.Join(" ", chickData)}");
+                clickTimes.Clear();
+                clickTimes.AddRange(saveData);
+                SaveCache(tag, clickTimes);
+                LogHelper.Instance.Log($"{tag} saveData is {string.Join(" ", clickTimes)}");
                 // Returns the freeze time before this lock's increase, then grows it; e.g.
-                // FreezeTime 2 and Factorial 3 give 2, 5, 8 seconds on repeated locks.
+                // FreezeTime 2 and FreezeTimeIncrement 3 give 2, 5, 8 seconds on repeated locks.
                 var freezeTime = GetFreezeTime(tag, true);
                 UnFreezeTimeDic[tag]      = DateTime.Now.AddSeconds(freezeTime);
                 return (true, freezeTime);
@@ -136,22 +136,22 @@ namespace BraroNia.Services.Accounts.Utils
             // When false, the returned DateTime is default and has no meaning.
             return (false, dateTime);
         }
-        public static float GetFreezeTime(string tag, bool addFactorial = false)
+        public static float GetFreezeTime(string tag, bool increaseFreezeTime = false)
         {
-            float r = FreezeTimeDic[tag];
-            if (addFactorial)
+            float freezeTime = FreezeTimeDic[tag];
+            if (increaseFreezeTime)
             {
-                FreezeTimeDic[tag] += FrequentCheckConfigDic[tag].Factorial;
+                FreezeTimeDic[tag] += FrequentCheckConfigDic[tag].FreezeTimeIncrement;
             }
-            return r;
+            return freezeTime;
         }
-        public static void FreshFreezeTime(string tag,float freezeTime, float factorial, int millSeconds,
+        public static void FreshFreezeTime(string tag,float freezeTime, float freezeTimeIncrement, int millSeconds,
             int checkLockCount, int cache)
         {
             FrequentCheckConfigDic[tag] = new FrequentCheckConfig()
             {
                 FreezeTime              = freezeTime,
-                Factorial               = factorial,
+                FreezeTimeIncrement     = freezeTimeIncrement,
                 ThrottleMillSeconds     = millSeconds,
                 CheckLockCount          = checkLockCount,
                 CacheCount              = cache,
@@ -163,30 +163,30 @@ namespace BraroNia.Services.Accounts.Utils
         //进行分割
         public static List<List<DateTime>> Throttle(this List<DateTime> dateTimes, int millisecond)
         {
-            var rList = new List<List<DateTime>>();
-            var tList = new List<DateTime>();
+            var groups = new List<List<DateTime>>();
+            var currentGroup = new List<DateTime>();
             foreach (var d in dateTimes)
             {
-                if (tList.Count == 0)
+                if (currentGroup.Count == 0)
                 {
-                    tList.Add(d);
+                    currentGroup.Add(d);
                 }
-                else if ((d - tList[0]).TotalMilliseconds <= millisecond)
+                else if ((d - currentGroup[0]).TotalMilliseconds <= millisecond)
                 {
-                    tList.Add(d);
+                    currentGroup.Add(d);
                 }
                 else
                 {
-                    rList.Add(new List<DateTime>(tList));
-                    tList.Clear();
-                    tList.Add(d);
+                    groups.Add(new List<DateTime>(currentGroup));
+                    currentGroup.Clear();
+                    currentGroup.Add(d);
                 }
             }
 
             // The last window is always added, so empty input yields one empty group and not an
             // empty list.
-            rList.Add(new List<DateTime>(tList));
-            return rList;
+            groups.Add(new List<DateTime>(currentGroup));
+            return groups;
         }
         //进行分割
         public static List<List<long>> Throttle(this List<long> unixLongData, int millisecond)

@@ -38,8 +38,8 @@ namespace BraroNia.Services.Accounts.Utils
         /// <param name="isPretty">格式化</param>
         public void SaveJson(object obj, string filePath, bool isPretty = false)
         {
-            var Json = JsonConvert.SerializeObject(obj, isPretty ? Formatting.Indented : Formatting.None);
-            DataHelper.Instance.WriteFile(filePath, Json);
+            var json = JsonConvert.SerializeObject(obj, isPretty ? Formatting.Indented : Formatting.None);
+            DataHelper.Instance.WriteFile(filePath, json);
         }
 
         /// <summary>

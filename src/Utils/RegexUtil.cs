@@ -60,26 +60,26 @@ namespace BraroNia.Services.Accounts.Utils
             /// Checks run in order and only the first failure is reported: whitespace, then length
             /// 8–32, then mixed case, then a digit or a symbol. Null input throws in Regex.IsMatch.
             /// </summary>
-            public static bool ValidatePassword(string userInput, out string ErrorMessage)
+            public static bool ValidatePassword(string userInput, out string errorMessage)
         {
-            ErrorMessage = string.Empty;
+            errorMessage = string.Empty;
             (bool, string) result;
-            string upperCase = @"^(?=.*[a-z])(?=.*[A-Z])";
-            string digitalCase = @"^(?=.*[0-9])";
+            string mixedCase = @"^(?=.*[a-z])(?=.*[A-Z])";
+            string digitCase = @"^(?=.*[0-9])";
             string symbolCase = @"^(?=.*[!@#$%^&*""'()+,-./:;<=>?[\]^_`{|}~])";
-            string minLength = @"^(?=.{8,32}$)";
+            string lengthInRange = @"^(?=.{8,32}$)";
             // Tells too long (32 or more) from too short once the 8–32 check has failed; exactly
             // 32 passes the earlier check.
-            string maxLength = @"^(?=.{32,})";
+            string tooLong = @"^(?=.{32,})";
             string hasBlankString = @"^(?=.*\s+)";
             if (Regex.IsMatch(userInput, hasBlankString))
             {
                 result = (false, Localization.Instance.GetNetLocalization("cloudsave/password_cannot_contain_blank",
                     "密码格式错误，请确保密码中不含空格"));
             }
-            else if (!Regex.IsMatch(userInput, minLength))
+            else if (!Regex.IsMatch(userInput, lengthInRange))
             {
-                if (Regex.IsMatch(userInput, maxLength))
+                if (Regex.IsMatch(userInput, tooLong))
                 {
                     result = (false,
                         Localization.Instance.GetNetLocalization("cloudsave/pass_long", "密码长度过长，不能超过32位"));
@@ -91,13 +91,13 @@ namespace BraroNia.Services.Accounts.Utils
                             "密码不能小于八位，且必须同时包含大小写字母、数字或特殊字符"));
                 }
             }
-            else if (!Regex.IsMatch(userInput, upperCase))
+            else if (!Regex.IsMatch(userInput, mixedCase))
             {
                 result = (false,
                     Localization.Instance.GetNetLocalization("account/password_special_invalid",
                         "密码必须同时包含大小写字母、数字或特殊字符"));
             }
-            else if (!Regex.IsMatch(userInput, digitalCase) && !Regex.IsMatch(userInput, symbolCase))
+            else if (!Regex.IsMatch(userInput, digitCase) && !Regex.IsMatch(userInput, symbolCase))
             {
                 result = (false,
                     Localization.Instance.GetNetLocalization("account/password_special_invalid",
@@ -108,7 +108,7 @@ namespace BraroNia.Services.Accounts.Utils
                 result = (true, string.Empty);
             }
 
-            ErrorMessage = result.Item2;
+            errorMessage = result.Item2;
             return result.Item1;
         }
     }

@@ -37,8 +37,8 @@ namespace BraroNia.Services.Accounts.Utils
         /// </summary>
         public static long Unix(this DateTime dateTime)
         {
-            var now19700101 = TimeZoneInfo.ConvertTime(_19700101, TimeZoneInfo.Local);
-            return (dateTime - now19700101).Ticks / TimeSpan.TicksPerSecond;
+            var localEpoch = TimeZoneInfo.ConvertTime(unixEpoch, TimeZoneInfo.Local);
+            return (dateTime - localEpoch).Ticks / TimeSpan.TicksPerSecond;
         }
 
         /// <summary>
@@ -46,8 +46,8 @@ namespace BraroNia.Services.Accounts.Utils
         /// </summary>
         public static DateTime ToDateTime(this long unixSeconds)
         {
-            var now19700101 = TimeZoneInfo.ConvertTime(_19700101, TimeZoneInfo.Local);
-            return now19700101.AddSeconds(unixSeconds);
+            var localEpoch = TimeZoneInfo.ConvertTime(unixEpoch, TimeZoneInfo.Local);
+            return localEpoch.AddSeconds(unixSeconds);
         }
 
         #endregion
@@ -79,8 +79,8 @@ namespace BraroNia.Services.Accounts.Utils
             // Rounds the minutes up when more than 30 seconds are left, but only when minutes are
             // above 0; a 60th minute carries into the hours. Seconds show only when days, hours and
             // minutes are all zero.
-            var isBack = span.Minutes > 0 && span.Seconds > 30;
-            span += TimeSpan.FromMinutes(isBack ? 1 : 0);
+            var roundUpMinute = span.Minutes > 0 && span.Seconds > 30;
+            span += TimeSpan.FromMinutes(roundUpMinute ? 1 : 0);
             string formatted = string.Format("{0}{1}{2}",
                 span.Duration().Days > 0 ? $"{span.Days}天" : string.Empty,
                 span.Duration().Hours > 0 ? $"{span.Hours}小时" : string.Empty,
@@ -143,10 +143,10 @@ namespace BraroNia.Services.Accounts.Utils
             return (unit, num);
         }
 
-        public static string GetUnitStr((TimeUnit, int) unixDat)
+        public static string GetUnitStr((TimeUnit, int) unitAndCount)
         {
             string unit;
-            switch (unixDat.Item1)
+            switch (unitAndCount.Item1)
             {
                 case TimeUnit.Year:
                     unit = "年";
@@ -175,13 +175,13 @@ namespace BraroNia.Services.Accounts.Utils
                     break;
             }
 
-            return string.Format("{0}{1}", unixDat.Item2, unit);
+            return string.Format("{0}{1}", unitAndCount.Item2, unit);
         }
 
         #endregion
 
         //2000/1/1的DateTime
         private static readonly DateTime startDay = new DateTime(2000, 1, 1);
-        private static readonly DateTime _19700101 = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
+        private static readonly DateTime unixEpoch = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
     }
 }
